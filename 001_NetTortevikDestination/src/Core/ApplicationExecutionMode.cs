@@ -17,5 +17,21 @@ namespace Net.Tortevik.Destination.Core
     /// Trial operation mode.
     /// </summary>
     Trial,
+    /// <summary>
+    /// Running a scheduled job.
+    /// </summary>
+    Job,
+    /// <summary>
+    /// Running a test.
+    /// </summary>
+    Test,
+    /// <summary>
+    /// Demo operation mode.
+    /// </summary>
+    Demo,
+    /// <summary>
+    /// Running as a service.
+    /// </summary>
+    Service,
   }
 }

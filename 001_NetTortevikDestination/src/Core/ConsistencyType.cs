@@ -13,5 +13,9 @@ namespace Net.Tortevik.Destination.Core
     /// Error type.
     /// </summary>
     Error,
+    /// <summary>
+    /// A message kept by a control for itself.
+    /// </summary>
+    Local,
   };
 }

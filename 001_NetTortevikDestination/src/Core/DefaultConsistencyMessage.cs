@@ -17,6 +17,22 @@ namespace Net.Tortevik.Destination.Core
             Priority = priority;
         }
 
+        public DefaultConsistencyMessage(string code, ConsistencyType type, string text)
+            : this(code, type, text, 0)
+        {
+        }
+
+        public DefaultConsistencyMessage(string code, ConsistencyType type, string text, MessagePresentationStyle presentationStyle)
+            : this(code, type, text, 0)
+        {
+            PresentationStyle = presentationStyle;
+        }
+
+        /// <summary>
+        /// Where the message is shown.
+        /// </summary>
+        public MessagePresentationStyle PresentationStyle { get; private set; }
+
         #region IConsistencyMessage
         /// <summary>
         /// Message priority. 

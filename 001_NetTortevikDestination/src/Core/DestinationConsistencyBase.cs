@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Net.Tortevik.Destination.Core.Properties;
 
 namespace Net.Tortevik.Destination.Core
 {

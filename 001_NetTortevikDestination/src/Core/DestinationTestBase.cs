@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Net.Tortevik.Destination.Core.Properties;
 
 namespace Net.Tortevik.Destination.Core
 {
@@ -344,10 +343,9 @@ namespace Net.Tortevik.Destination.Core
                 // remove last new line
                 if (builder.Length > 0)
                 {
-                    // Removes three characters, assuming the trailing period plus a two-character
-                    // newline as on Windows; for "Timeout." the builder holds "Timeout.\r\n" and
-                    // keeps "Timeout".
-                    builder.Remove(builder.Length - 3, 3);
+                    // Removes the trailing period and newline; for "Timeout." the builder holds
+                    // "Timeout." plus a newline and keeps "Timeout".
+                    builder.Remove(builder.Length - 1 - Environment.NewLine.Length, 1 + Environment.NewLine.Length);
                 }
                 result.Message = builder.ToString();
             }

@@ -70,7 +70,7 @@ namespace Net.Tortevik.Destination.Core
             {
                 var destination = result.Destination;
                 if (destination == null) continue;
-                if (result.Result != OperationResult.Success) continue;
+                if (result.Result != DestinationResult.State.Success) continue;
                 // A destination that succeeded for several items is listed only once.
                 if (!items.Contains(destination)) items.Add(destination);
             }

@@ -32,5 +32,6 @@ namespace Net.Tortevik.Destination.Core
     /// </summary>
     String LoadExternalCommonData(String key, String defValue);
     Boolean ExistsExternalCommonData(String key);
+    void DeleteExternalCommonData(String key);
   }
 }

@@ -27,7 +27,7 @@ namespace Net.Tortevik.Destination.Utils
         /// Walks the chain outermost first, joining levels with " &gt; ", e.g. "\"SBFDS2001\": msg
         /// &gt; inner msg"; returns an empty string for null.
         /// </summary>
-        public static string GetFullMessage(Exception exception)
+        public static string GetFullMessage(this Exception exception)
         {
             var message = new StringBuilder();
             for (var innerException = exception; innerException != null; innerException = innerException.InnerException)

@@ -1,3 +1,4 @@
+using Net.Tortevik.Destination.Core;
 namespace Net.Tortevik.Destination.Settings.Defaults
 {
 	/// <summary>
