@@ -1,3 +1,5 @@
+using System;
+using System.Configuration;
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Auth;
 using Microsoft.WindowsAzure.Storage.Blob;
@@ -55,7 +57,13 @@ namespace Net.Tortevik.Destination.AzureStorage
 			// and the next line throws NullReferenceException.
 			var configuration = Destination.Configuration as AzureStorageConfiguration;
 			var storageCredentials = new StorageCredentials(configuration.AccountName, configuration.AccessKey);
-			var storageAccount = new CloudStorageAccount(storageCredentials, configuration.UseHttps);
+			// The public Azure host is the default; the AzureStorageBlobEndpoint setting gives another
+			// blob endpoint, such as the emulator's http://127.0.0.1:10000/devstoreaccount1, whose
+			// scheme then decides HTTP or HTTPS.
+			var blobEndpoint = ConfigurationManager.AppSettings["AzureStorageBlobEndpoint"];
+			var storageAccount = String.IsNullOrEmpty(blobEndpoint)
+				? new CloudStorageAccount(storageCredentials, configuration.UseHttps)
+				: new CloudStorageAccount(storageCredentials, new Uri(blobEndpoint), null, null, null);
 			var blobClient = storageAccount.CreateCloudBlobClient();
 			return blobClient;
 		}

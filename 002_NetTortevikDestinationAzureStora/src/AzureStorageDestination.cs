@@ -98,7 +98,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 				&& (jobDescription.LicenseLevel < LicenseLevel))
 			{
 				message = String.Format(LocalStrings.LicenseErrorMessage0Upgrade1,
-					LicenseProvider.GetLicenseName(LicenseLevel),
+					Net.Tortevik.Destination.License.LicenseProvider.GetLicenseName(LicenseLevel),
 					jobDescription.UpgradeUrl);
 				return false;
 			}

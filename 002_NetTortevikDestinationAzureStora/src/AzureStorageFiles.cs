@@ -214,7 +214,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 						new Microsoft.WindowsAzure.Storage.OperationContext());
 					// Virtual directory entries and non-block blobs are skipped.
 					var remoteFileInfos = listResult.Results.OfType<CloudBlockBlob>()
-						.Where(x => IsFitMask(x.Name, searchPattern))
+						.Where(x => String.IsNullOrEmpty(searchPattern) || FitsMask(x.Name, searchPattern))
 						.Select(BlobToRemoteFileInfo);
 					result.AddRange(remoteFileInfos);
 					blobContinuationToken = listResult.ContinuationToken;

@@ -264,7 +264,14 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
     private void OnInitializeAuthorizationUi(object sender, InitializeAuthorizationEventArgs e)
     {
-      System.Diagnostics.Process.Start(e.AuthUri.ToString());
+      try
+      {
+        System.Diagnostics.Process.Start(e.AuthUri.ToString());
+      }
+      catch (Win32Exception)
+      {
+        // No browser could be started (as under Mono without one): the page is opened by hand.
+      }
 
       var authCodeForm = new AuthCodeForm();
       if (authCodeForm.ShowDialog() == DialogResult.OK)
@@ -275,7 +282,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
         var cursor = Cursor;
         Invoke((Action)(() =>
                         {
-                          statePictureBox.Image = Resources.progress_transparent;
+                          statePictureBox.Image = Properties.Resources.progress_transparent;
                           Cursor = Cursors.WaitCursor;
                           Enabled = false;
                         }));

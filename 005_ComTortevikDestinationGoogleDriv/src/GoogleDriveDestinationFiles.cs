@@ -40,8 +40,8 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 			: base(destination) {
 			// Пока таким образом подпишемся на соединение с Google
 			GoogleDriveDestinationConnection connection = destination.Connection as GoogleDriveDestinationConnection;
-			connection.OnConnecting += new EventHandler<EventArgs>(OnConnecting);
-			connection.OnDisconnecting += new EventHandler<EventArgs>(OnDisconnecting);
+			connection.OnConnect += new EventHandler<EventArgs>(OnConnecting);
+			connection.OnDisconnect += new EventHandler<EventArgs>(OnDisconnecting);
 			connection.OnInitializeAuthorization += new EventHandler<InitializeAuthorizationEventArgs>(OnInitializeAuthorization);
 			// If the connection is already active, Connecting has already fired, so the handler is
 			// called directly to set BackupFolder.
@@ -606,7 +606,7 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 				var resultPage = listRequest.Fetch();
 				// Each result carries the searched folder path, not its own full path.
 				result.AddRange(
-					resultPage.Items.Where(x => String.IsNullOrEmpty(searchPattern) || DestinationFilesBase.IsFitMask(x.Title, searchPattern)).Select(x => new GoogleDriveFileInfo(x) { Path = path })
+					resultPage.Items.Where(x => String.IsNullOrEmpty(searchPattern) || DestinationFilesBase.FitsMask(x.Title, searchPattern)).Select(x => new GoogleDriveFileInfo(x) { Path = path, Type = FileType.File })
 				);
 				listRequest.PageToken = resultPage.NextPageToken;
 			} while(!String.IsNullOrEmpty(listRequest.PageToken));

@@ -44,8 +44,8 @@ namespace Net.Tortevik.Destination.Boxcom {
             // Created before the event handlers are attached, because a connected event can reach
             // the Explorer getter, which locks on this object.
             _syncRoot = new object();
-            destination.Connection.OnConnected += OnConnectionConnected;
-            destination.Connection.OnDisconnected += OnConnectionDisconnected;
+            destination.Connection.OnConnect += OnConnectionConnected;
+            destination.Connection.OnDisconnect += OnConnectionDisconnected;
             // A connection that is already open raises no connected event, so the backup folder is
             // resolved here instead.
             if (destination.Connection.IsActive) {
@@ -189,7 +189,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                 }
                 // A null or empty pattern matches every item.
                 result = Explorer
-                    .SearchItems(folderInfo, name => string.IsNullOrEmpty(searchPattern) || IsFitMask(name, searchPattern))
+                    .SearchItems(folderInfo, name => string.IsNullOrEmpty(searchPattern) || FitsMask(name, searchPattern))
                     .Select(ToRemoteFileInfo)
                     .ToArray();
             } 
@@ -204,7 +204,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                 var filePath = ExtractFilePath(remotePath);
                 // The folder is created rather than only looked up, so a missing folder yields a
                 // "file not found" message instead of a null folder.
-                var folderInfo = string.IsNullOrEmpty(filePath) ? BackupFolderInfo : DoRemoteFunction(() => Explorer.CreateFolder(BackupFolderInfo, filePath.Split(PathSeparators)));
+                var folderInfo = string.IsNullOrEmpty(filePath) ? BackupFolderInfo : DoRemoteFunction(() => Explorer.CreateFolder(BackupFolderInfo, filePath.Split(PathSeparators)), null);
                 var fileName = ExtractFileName(remotePath);
 
                 BoxItemMiniInfo fileItemInfo = null;
@@ -339,7 +339,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                 BackupFolderId = BackupFolderInfo.Id;
             } else {
                 var rootInfo = Explorer.RequestRootFolder();
-                var folderInfo = Explorer.RequestFolder(backupFolderId);
+                BoxFolderMiniInfo folderInfo = Explorer.RequestFolder(backupFolderId);
                 // it is possible that folder on server was deleted
                 if (folderInfo == null) {
                     var path = configuration.Path;

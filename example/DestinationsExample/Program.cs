@@ -19,11 +19,15 @@ namespace DestinationsExample
     {
         private const string Usage =
             "DestinationsExample <kind> [--dialog] [--test] [--cleanup] [Name=Value ...] [files ...]\n" +
-            "  kinds: {0}";
+            "  kinds: {0}\n" +
+            "or: " + BacpacExport.Usage;
 
         [STAThread]
         private static int Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == BacpacExport.Command)
+                return BacpacExport.Run(args.Skip(1).ToArray());
+
             Func<IDestinationConfiguration> create;
             if (args.Length == 0 || !Kinds.All.TryGetValue(args[0], out create))
             {

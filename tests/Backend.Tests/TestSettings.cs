@@ -1,4 +1,5 @@
 using System.Configuration;
+using System.Reflection;
 
 namespace Backend.Tests
 {
@@ -15,6 +16,10 @@ namespace Backend.Tests
             config.AppSettings.Settings.Add(key, value);
             config.Save(ConfigurationSaveMode.Modified);
             ConfigurationManager.RefreshSection("appSettings");
+            // Mono's RefreshSection keeps the configuration it read first: drop it, so that the next
+            // read loads the saved file.
+            var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
+            system?.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(system, null);
         }
     }
 }

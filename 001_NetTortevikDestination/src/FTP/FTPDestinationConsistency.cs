@@ -1,5 +1,4 @@
 using Net.Tortevik.Destination.Core;
-using Net.Tortevik.Destination.FTP.Properties;
 
 namespace Net.Tortevik.Destination.FTP
 {

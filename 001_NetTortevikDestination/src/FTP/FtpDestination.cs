@@ -164,8 +164,8 @@ namespace Net.Tortevik.Destination.FTP
 		{
 			// The protocol appears by its enum name, followed by the names of license levels 3 and
 			// 4.
-			string proximityLicense = LicenseProvider.GetLicenseName(3);
-			string priorityLicense = LicenseProvider.GetLicenseName(4);
+			string proximityLicense = Net.Tortevik.Destination.License.LicenseProvider.GetLicenseName(3);
+			string priorityLicense = Net.Tortevik.Destination.License.LicenseProvider.GetLicenseName(4);
 			string message = string.Format("{0} option is available in {1} and {2} versions only", protocol, proximityLicense, priorityLicense);
 			
 			return message;

@@ -152,7 +152,7 @@ namespace Net.Tortevik.Destination.FTP
                             Dart.PowerTCP.Ftp.Ftp client = new Dart.PowerTCP.Ftp.Ftp();
                                 client.BlockSize = 102400; // 100 KB;
                                 client.Restart = true;
-                                client.FileType = FileType.Binary;
+                                client.FileType = Dart.PowerTCP.Ftp.FileType.Binary;
                             this.ftpClient = client;
                         }
                     }

@@ -56,6 +56,7 @@ namespace Net.Tortevik.Destination.Folder
             foreach (var box in new[] { pathTextBox, userNameTextBox, passwordTextBox })
                 foreach (Binding binding in box.DataBindings)
                     binding.WriteValue();
+            Destination.Consistency.CheckConsistency();
         }
 
         public int LicenseLevel { get; set; }

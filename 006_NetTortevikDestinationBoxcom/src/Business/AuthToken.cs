@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Security;
 using System.Security.Authentication;
 using Newtonsoft.Json.Linq;
@@ -59,32 +60,12 @@ namespace Net.Tortevik.Destination.Boxcom.Business
         /// </summary>
         internal static AuthToken RequestRefresh(AuthToken authToken)
         {
-            var client = new RestClient("https://api.box.com/oauth2/token");
+            var client = new RestClient(ConfigurationManager.AppSettings["Boxcom.TokenUri"] ?? "https://api.box.com/oauth2/token");
             var request = new RestRequest(Method.POST)
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.GetOrPost,
-                    Name = "grant_type",
-                    Value = "refresh_token"
-                })
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.GetOrPost,
-                    Name = "refresh_token",
-                    Value = authToken.RefreshToken
-                })
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.GetOrPost,
-                    Name = "client_id",
-                    Value = "YOUR_BOX_CLIENT_ID",
-                })
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.GetOrPost,
-                    Name = "client_secret",
-                    Value = "YOUR_BOX_CLIENT_SECRET"
-                });
+                .AddParameter("grant_type", "refresh_token", ParameterType.GetOrPost)
+                .AddParameter("refresh_token", authToken.RefreshToken, ParameterType.GetOrPost)
+                .AddParameter("client_id", "YOUR_BOX_CLIENT_ID", ParameterType.GetOrPost)
+                .AddParameter("client_secret", "YOUR_BOX_CLIENT_SECRET", ParameterType.GetOrPost);
             var response = client.Execute(request);
 
             Exception exception;

@@ -60,12 +60,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
             }
 
             var request = new RestRequest(string.Format("files/{0}", id), Method.GET)
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.HttpHeader,
-                    Name = "Authorization",
-                    Value = string.Format("Bearer {0}", authToken.AccessToken)
-                });
+                .AddParameter("Authorization", string.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader);
             var response = restClient.Execute(request);
 
             Exception exception;
@@ -129,24 +124,9 @@ namespace Net.Tortevik.Destination.Boxcom.Business
                       restClient.BaseUrl, authToken.AccessTokenExpirationUtc);
 
             var request = new RestRequest("files/content", Method.POST);
-            request.AddParameter(new Parameter
-            {
-                Type = ParameterType.HttpHeader,
-                Name = "Authorization",
-                Value = string.Format("Bearer {0}", authToken.AccessToken)
-            })
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.GetOrPost,
-                    Name = "filename",
-                    Value = localFile.Name
-                })
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.GetOrPost,
-                    Name = "parent_id",
-                    Value = folder.Id
-                });
+            request.AddParameter("Authorization", string.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader)
+                .AddParameter("filename", localFile.Name, ParameterType.GetOrPost)
+                .AddParameter("parent_id", folder.Id, ParameterType.GetOrPost);
             // The file part is read from disk by full path when the request executes, so the local
             // file must still exist at that point.
             request.AddFile("filename1", localFile.FullName);
@@ -214,18 +194,8 @@ namespace Net.Tortevik.Destination.Boxcom.Business
             // Posting to files/{id}/content stores new content for an existing file, so the caller
             // must pass the id of a file, not a folder.
             var request = new RestRequest(string.Format("files/{0}/content", fileId), Method.POST);
-            request.AddParameter(new Parameter
-            {
-                Type = ParameterType.HttpHeader,
-                Name = "Authorization",
-                Value = string.Format("Bearer {0}", authToken.AccessToken)
-            })
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.GetOrPost,
-                    Name = "filename",
-                    Value = localFile.Name
-                });
+            request.AddParameter("Authorization", string.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader)
+                .AddParameter("filename", localFile.Name, ParameterType.GetOrPost);
             request.AddFile("filename1", localFile.FullName);
 
             var response = restClient.Execute(request);
@@ -270,12 +240,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
             }
 
             var request = new RestRequest(string.Format("files/{0}", fileId), Method.DELETE)
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.HttpHeader,
-                    Name = "Authorization",
-                    Value = string.Format("Bearer {0}", authToken.AccessToken)
-                });
+                .AddParameter("Authorization", string.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader);
             var response = restClient.Execute(request);
 
             // Only 204 No Content counts as success; any other status throws, using the parsed
@@ -324,12 +289,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
             }
 
             var request = new RestRequest(string.Format("files/{0}/trash", fileId), Method.DELETE)
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.HttpHeader,
-                    Name = "Authorization",
-                    Value = string.Format("Bearer {0}", authToken.AccessToken)
-                });
+                .AddParameter("Authorization", string.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader);
             var response = restClient.Execute(request);
 
             // Same rule as in DeleteFile: only 204 is success, and every other status throws.

@@ -61,24 +61,9 @@ namespace Net.Tortevik.Destination.Boxcom.Business
             }
 
             var request = new RestRequest(string.Format("folders/{0}", folderId), Method.GET)
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.HttpHeader,
-                    Name = "Authorization",
-                    Value = string.Format("Bearer {0}", authToken.AccessToken)
-                })
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.GetOrPost,
-                    Name = "limit",
-                    Value = limit
-                })
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.GetOrPost,
-                    Name = "offset",
-                    Value = offset
-                });
+                .AddParameter("Authorization", string.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader)
+                .AddParameter("limit", limit, ParameterType.GetOrPost)
+                .AddParameter("offset", offset, ParameterType.GetOrPost);
             var response = restClient.Execute(request);
 
             // A missing folder returns null instead of throwing, so callers can use this call to
@@ -112,12 +97,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
 
             // The body is serialized as JSON in the form {"name": ..., "parent": {"id": ...}}.
             var request = new RestRequest("folders", Method.POST) { RequestFormat = DataFormat.Json }
-                .AddParameter(new Parameter
-                {
-                    Type = ParameterType.HttpHeader,
-                    Name = "Authorization",
-                    Value = string.Format("Bearer {0}", authToken.AccessToken)
-                });
+                .AddParameter("Authorization", string.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader);
             // parentFolderInfo is not checked for null; a null here throws NullReferenceException
             // instead of ArgumentNullException.
             var parent = new

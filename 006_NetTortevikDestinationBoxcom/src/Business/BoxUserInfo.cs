@@ -68,7 +68,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
             var request = new RestRequest("users/me");
             // The header carries the bearer token; a token that has expired comes back as an error
             // response and is turned into an exception below.
-            var header = new Parameter { Name = "Authorization", Type = ParameterType.HttpHeader, Value = string.Format("Bearer {0}", authToken.AccessToken) };
+            var header = new Parameter("Authorization", string.Format("Bearer {0}", authToken.AccessToken), ParameterType.HttpHeader);
             request.AddParameter(header);
             var response = restClient.Execute(request);
 

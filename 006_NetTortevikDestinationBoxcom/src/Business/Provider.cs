@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using Net.Tortevik.Destination.Boxcom.Resources;
 using RestSharp;
 
@@ -6,8 +7,8 @@ namespace Net.Tortevik.Destination.Boxcom.Business
 {
     public class Provider
     {
-        internal const string ApiUri = "https://api.box.com/2.0";
-        internal const string UploadUri = "https://upload.box.com/api/2.0";
+        internal static string ApiUri { get { return ConfigurationManager.AppSettings["Boxcom.ApiUri"] ?? "https://api.box.com/2.0"; } }
+        internal static string UploadUri { get { return ConfigurationManager.AppSettings["Boxcom.UploadUri"] ?? "https://upload.box.com/api/2.0"; } }
 
         /// <summary>
         /// volatile makes a value published by one thread visible to others without taking the lock

@@ -103,6 +103,14 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
         #region Operations
 
         /// <summary>
+        /// The token endpoint; the appSettings key SkyDrive.TokenUrl points it elsewhere.
+        /// </summary>
+        internal static string TokenUrl
+        {
+            get { return System.Configuration.ConfigurationManager.AppSettings["SkyDrive.TokenUrl"] ?? "https://login.live.com/oauth20_token.srf"; }
+        }
+
+        /// <summary>
         /// Exchanges the stored refresh token for a new token set with a form-encoded POST. With
         /// ParameterType.RequestBody, RestSharp uses the parameter name as the content type.
         /// Transport and service errors are thrown through ResponseChecker, and an "error" field in
@@ -111,15 +119,10 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
         /// </summary>
         internal static AuthInfo RequestRefresh(AuthInfo authInfo)
         {
-            var restClient = new RestClient("https://login.live.com/oauth20_token.srf") { UserAgent = Provider.GetUserAgent() };
+            var restClient = new RestClient(TokenUrl) { UserAgent = Provider.GetUserAgent() };
             var request = new RestRequest(Method.POST);
-            request.AddParameter(new Parameter
-            {
-                Type = ParameterType.RequestBody,
-                Name = "application/x-www-form-urlencoded",
-                Value = string.Format("client_id={0}&client_secret={1}&redirect_uri={2}&grant_type=refresh_token&refresh_token={3}", 
-                    "YOUR_CLIENT_ID", "YOUR_CLIENT_SECRET", "https://backup-app.example/oauth/skydrive", authInfo.RefreshToken)
-            });
+            request.AddParameter("application/x-www-form-urlencoded", string.Format("client_id={0}&client_secret={1}&redirect_uri={2}&grant_type=refresh_token&refresh_token={3}", 
+                    SkyDriveConfigurationInfo.ClientId, SkyDriveConfigurationInfo.ClientSecret, SkyDriveConfigurationInfo.RedirectUri, authInfo.RefreshToken), ParameterType.RequestBody);
             var response = restClient.Execute(request);
 
             Exception exception;

@@ -17,9 +17,12 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
         private volatile RestClient _restClient;
 
         /// <summary>
-        /// The API URL
+        /// The API URL; the appSettings key SkyDrive.ApiUrl points it elsewhere.
         /// </summary>
-        internal const string ApiUrl = "https://apis.live.net/v5.0/";
+        internal static string ApiUrl
+        {
+            get { return System.Configuration.ConfigurationManager.AppSettings["SkyDrive.ApiUrl"] ?? "https://apis.live.net/v5.0/"; }
+        }
 
         private readonly object _syncRoot;
 

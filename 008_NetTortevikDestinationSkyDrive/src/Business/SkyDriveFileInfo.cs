@@ -37,12 +37,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
 
 			// http://msdn.microsoft.com/en-us/library/dn631828.aspx
 			IRestRequest request = new RestRequest(id);
-			request.AddParameter(new Parameter
-			                     {
-									 Type = ParameterType.GetOrPost,
-									 Name = "access_token",
-									 Value = authInfo.AccessToken
-				});
+			request.AddParameter("access_token", authInfo.AccessToken, ParameterType.GetOrPost);
 
 			IRestResponse response = client.Execute(request);
 			Logger.Trace
@@ -120,7 +115,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
 						}
 					}
 				}, 
-				localFile.Name, "application/octet-stream");
+				localFile.Name, localFile.Length, "application/octet-stream");
 			
 			IRestResponse response = client.Execute(request);
 			Exception exception;

@@ -52,12 +52,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
 		{
 			// id can be a folder id or a path such as "me/skydrive".
 			IRestRequest request = new RestRequest(id, Method.GET);
-			request.AddParameter(new Parameter
-			{
-				Type = ParameterType.GetOrPost,
-				Name = "access_token",
-				Value = authInfo.AccessToken
-			});
+			request.AddParameter("access_token", authInfo.AccessToken, ParameterType.GetOrPost);
 			IRestResponse response = client.Execute(request);
 			Exception exception;
 			if (ResponseChecker.HasError(response, out exception))
@@ -86,18 +81,8 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
 			request.RequestFormat = DataFormat.Json;
 			// http://msdn.microsoft.com/en-us/library/live/hh243648.aspx#createfolder
 			request
-				.AddParameter(new Parameter
-				              {
-							   	Type = ParameterType.HttpHeader, 
-							   	Name = "Authorization",
-							   	Value = string.Format("Bearer {0}", authInfo.AccessToken)
-				              })
-				.AddParameter(new Parameter
-				              {
-								Type = ParameterType.HttpHeader,
-								Name = "Content-Type",
-								Value = "application/json"
-				              })
+				.AddParameter("Authorization", string.Format("Bearer {0}", authInfo.AccessToken), ParameterType.HttpHeader)
+				.AddParameter("Content-Type", "application/json", ParameterType.HttpHeader)
 				.AddBody(new { name = folderName });
 			
 			IRestResponse response = client.Execute(request);
@@ -119,24 +104,9 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
 			// until it reaches the folder count.
 			IRestRequest request = new RestRequest(string.Format("{0}/files/", parentId), Method.GET);
 			request
-				.AddParameter(new Parameter()
-				              {
-							  	Type = ParameterType.GetOrPost,
-							  	Name = "access_token",
-							  	Value = authInfo.AccessToken
-				              })
-				.AddParameter(new Parameter()
-				              {
-							  	Type = ParameterType.GetOrPost,
-							  	Name = "limit",
-							  	Value = limit
-				              })
-				.AddParameter(new Parameter()
-				              {
-							  	Type = ParameterType.GetOrPost,
-							  	Name = "offset",
-							  	Value = offset
-				              });
+				.AddParameter("access_token", authInfo.AccessToken, ParameterType.GetOrPost)
+				.AddParameter("limit", limit, ParameterType.GetOrPost)
+				.AddParameter("offset", offset, ParameterType.GetOrPost);
 
 			IRestResponse response = client.Execute(request);
 			Exception exception;

@@ -55,12 +55,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
 			// Quota is read separately from the upload, so free space can change before the upload
 			// arrives.
 			IRestRequest request = new RestRequest("me/skydrive/quota", Method.GET);
-			request.AddParameter(new Parameter
-								 {
-									 Type = ParameterType.GetOrPost,
-									 Name = "access_token",
-									 Value = authInfo.AccessToken
-								 });
+			request.AddParameter("access_token", authInfo.AccessToken, ParameterType.GetOrPost);
 			IRestResponse response = client.Execute(request);
 			Exception exception;
 			if (ResponseChecker.HasError(response, out exception))

@@ -44,12 +44,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
 			}
 
 			IRestRequest request = new RestRequest("me", Method.GET);
-			request.AddParameter(new Parameter
-			{
-				Type = ParameterType.GetOrPost,
-				Name = "access_token",
-				Value = authInfo.AccessToken
-			});
+			request.AddParameter("access_token", authInfo.AccessToken, ParameterType.GetOrPost);
 			IRestResponse response = client.Execute(request);
 			Exception exception;
 			if (ResponseChecker.HasError(response, out exception))
