@@ -46,13 +46,17 @@ namespace Backend.Tests
         /// </summary>
         private static void SignIn(IDestinationConfiguration configuration, string code = null)
         {
-            var connection = (GoogleDriveDestinationConnection)configuration.CreateDestination().Connection;
+            var destination = configuration.CreateDestination();
+            var connection = (GoogleDriveDestinationConnection)destination.Connection;
             connection.OnInitializeAuthorization += (sender, e) =>
                 {
                     var page = File.ReadAllText(e.AuthUri.LocalPath);
                     e.Result = e.Client.ProcessUserAuthorization(code ?? Regex.Match(page, "id=\"code\">([^<]+)<").Groups[1].Value, e.State);
                 };
             connection.CreateAuthorization();
+            // The account is then fetched in the background, which refreshes the stored token.
+            while (destination.IsBusy)
+                Thread.Sleep(50);
         }
 
         private FileInfo LocalFile(string name, int length)
@@ -164,6 +168,9 @@ namespace Backend.Tests
             var configuration = Configure("Backups");
             SignIn(configuration);
             IDestinationConfiguration edited;
+            // The form's synchronization context gets no messages once the form is closed: the
+            // test's own is put back, so the destination's background work can complete.
+            var context = SynchronizationContext.Current;
             using (var form = new Form())
             {
                 var host = new ConfigurationControl { Dock = DockStyle.Fill, LicenseLevel = 0 };
@@ -171,11 +178,12 @@ namespace Backend.Tests
                 host.Configuration = configuration;
                 form.Show();
                 var control = Find<GoogleDriveConfigurationControl>(host);
-                Find<NumericUpDown>(control).Value = 1;
+                Find<Net.Tortevik.Destination.CommonControls.Components.SpecialNumericUpDown>(control).Value = 1;
                 control.UpdateConfiguration();
                 edited = control.Configuration;
                 form.Close();
             }
+            SynchronizationContext.SetSynchronizationContext(context);
 
             var errors = Upload(edited.CreateDestination(), LocalFile("big.zip", 1100000));
             Assert.Equal(1004, errors.Single().Code);
