@@ -1,5 +1,9 @@
 using System.Configuration;
 using System.Reflection;
+using Xunit;
+
+// The settings dialogs share one WinForms thread and the tests share the process's appSettings: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Backend.Tests
 {
