@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Net.Tortevik.Destination.CommonControls.Configuration;
 using Net.Tortevik.Destination.Core;
@@ -130,6 +131,9 @@ namespace DestinationsExample
         private static IDestinationConfiguration ShowDialog(IDestinationConfiguration configuration, IJobDescription job)
         {
             Application.EnableVisualStyles();
+            // The form installs the WinForms synchronization context; the steps after the dialog
+            // run without a message loop, so the previous context is put back when it closes.
+            var context = SynchronizationContext.Current;
             var control = new ConfigurationControl { Dock = DockStyle.Fill, LicenseLevel = job.LicenseLevel };
             using (var form = new Form { Width = 640, Height = 520 })
             {
@@ -138,7 +142,9 @@ namespace DestinationsExample
                 form.Text = control.Text;
                 control.ConfirmConfiguration += (sender, e) => form.DialogResult = DialogResult.OK;
                 control.CancelConfiguration += (sender, e) => form.DialogResult = DialogResult.Cancel;
-                return form.ShowDialog() == DialogResult.OK ? control.Configuration : null;
+                var result = form.ShowDialog();
+                SynchronizationContext.SetSynchronizationContext(context);
+                return result == DialogResult.OK ? control.Configuration : null;
             }
         }
     }
