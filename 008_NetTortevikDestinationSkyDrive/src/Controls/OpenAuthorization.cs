@@ -89,8 +89,8 @@ namespace Net.Tortevik.Destination.SkyDrive.Controls
                 })
             {
                 var promptLabel = new Label { Text = LocalStrings.AuthorizationCodePrompt, Left = 10, Top = 10, Width = 400, Height = 30 };
-                var addressTextBox = new TextBox { Name = "addressTextBox", Text = address, ReadOnly = true, Left = 10, Top = 42, Width = 320 };
-                var openLinkLabel = new LinkLabel { Text = LocalStrings.OpenBrowserText, Left = 336, Top = 45, AutoSize = true };
+                var addressTextBox = new TextBox { Name = "addressTextBox", Text = address, ReadOnly = true, Left = 10, Top = 42, Width = 300 };
+                var openLinkLabel = new LinkLabel { Text = LocalStrings.OpenBrowserText, Left = 316, Top = 45, AutoSize = true };
                 var codeTextBox = new TextBox { Name = "codeTextBox", Left = 10, Top = 76, Width = 400 };
                 var okButton = new Button { Name = "okButton", Text = "OK", DialogResult = DialogResult.OK, Left = 254, Top = 112, Width = 75 };
                 var cancelButton = new Button { Name = "cancelButton", Text = LocalStrings.CancelButtonText, DialogResult = DialogResult.Cancel, Left = 335, Top = 112, Width = 75 };
