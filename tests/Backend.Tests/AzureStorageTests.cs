@@ -16,6 +16,8 @@ using Net.Tortevik.Destination.CommonControls.Configuration;
 using Net.Tortevik.Destination.Core;
 using Xunit;
 
+using static Backend.Tests.Dialogs;
+
 namespace Backend.Tests
 {
     /// <summary>
@@ -38,10 +40,7 @@ namespace Backend.Tests
             var azurite = Path.Combine(dir.FullName, ".tools", "node_modules", ".bin", "azurite-blob");
             if (!File.Exists(azurite))
                 throw new InvalidOperationException("Azurite is missing: npm install --prefix .tools azurite@3.35.0");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = TestSettings.FreePort();
             var location = Directory.CreateDirectory(Path.Combine(Root, "azurite")).FullName;
             _azurite = Process.Start(new ProcessStartInfo(azurite,
                 $"--blobHost 127.0.0.1 --blobPort {port} --location {location} --disableTelemetry")
@@ -202,22 +201,6 @@ namespace Backend.Tests
                 Assert.Equal("Azure Storage: other: daily", control.Destination.Text);
                 form.Close();
             }
-        }
-
-        private static T Find<T>(Control parent) where T : Control
-        {
-            return FindAll<T>(parent).First();
-        }
-
-        private static List<T> FindAll<T>(Control parent) where T : Control
-        {
-            var result = new List<T>();
-            foreach (Control child in parent.Controls)
-            {
-                if (child is T found) result.Add(found);
-                result.AddRange(FindAll<T>(child));
-            }
-            return result;
         }
 
         [Theory]

@@ -18,6 +18,8 @@ using Net.Tortevik.Destination.Core;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
+using static Backend.Tests.Dialogs;
+
 namespace Backend.Tests
 {
     /// <summary>
@@ -32,10 +34,7 @@ namespace Backend.Tests
 
         public BoxApiFixture()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = TestSettings.FreePort();
             Server = new BoxApiServer(port, Path.Combine(Root, "server"));
             Server.Start();
             BaseUri = "http://127.0.0.1:" + port;
@@ -126,17 +125,6 @@ namespace Backend.Tests
         private string Stored(string path)
         {
             return Path.Combine(_box.Server.FilesFolder, path);
-        }
-
-        private static void Until(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(20))
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
         }
 
         [Fact]

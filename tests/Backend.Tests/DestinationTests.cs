@@ -12,6 +12,8 @@ using Net.Tortevik.Destination.Settings.Defaults;
 using Net.Tortevik.Destination.Utils;
 using Xunit;
 
+using static Backend.Tests.Dialogs;
+
 namespace Backend.Tests
 {
     /// <summary>
@@ -128,32 +130,22 @@ namespace Backend.Tests
                 form.Controls.Add(control);
                 control.Configuration = configuration;
                 form.Show();
-                for (var until = DateTime.Now.AddSeconds(10); shown.Count == 0 && DateTime.Now < until;)
-                    Application.DoEvents();
+                Until(() => shown.Count > 0);
                 Assert.Equal(LocalStrings.ConsistencyFolderNotSpecified, shown.Single().Text);
-                var view = FindControls<FolderConfigurationControl>(control).Single();
+                var view = FindAll<FolderConfigurationControl>(control).Single();
 
                 var cancelled = false;
                 control.CancelConfiguration += (sender, e) => cancelled = true;
                 control.cancelButton.PerformClick();
                 Assert.True(cancelled);
 
-                FindControls<TextBox>(view).First().Text = _target;
+                FindAll<TextBox>(view).First().Text = _target;
                 var confirmed = false;
                 control.ConfirmConfiguration += (sender, e) => confirmed = true;
                 control.okButton.PerformClick();
                 Assert.True(confirmed);
                 Assert.Equal(_target, ((FolderDestinationConfiguration)control.Configuration).Path);
                 Assert.Equal(string.Empty, configuration.Path);
-            }
-        }
-
-        private static IEnumerable<T> FindControls<T>(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                if (child is T) yield return (T)(object)child;
-                foreach (var found in FindControls<T>(child)) yield return found;
             }
         }
 

@@ -15,6 +15,8 @@ using Spring.Social.Dropbox.Api;
 using Spring.Social.Dropbox.Connect;
 using Xunit;
 
+using static Backend.Tests.Dialogs;
+
 namespace Backend.Tests
 {
     /// <summary>
@@ -85,24 +87,9 @@ namespace Backend.Tests
             return "oauth1token";
         }
 
-        private static IEnumerable<T> FindControls<T>(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                if (child is T) yield return (T)(object)child;
-                foreach (var found in FindControls<T>(child)) yield return found;
-            }
-        }
-
         private static T Find<T>(Control parent, string name) where T : Control
         {
-            return FindControls<T>(parent).Single(x => x.Name == name);
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (var until = DateTime.Now.AddSeconds(10); !condition() && DateTime.Now < until;)
-                Application.DoEvents();
+            return FindAll<T>(parent).Single(x => x.Name == name);
         }
 
         [Fact]
@@ -114,7 +101,7 @@ namespace Backend.Tests
                 form.Controls.Add(control);
                 control.Configuration = Configure(string.Empty);
                 form.Show();
-                var authorize = FindControls<AuthorizeControl>(control).Single();
+                var authorize = FindAll<AuthorizeControl>(control).Single();
                 Assert.Contains("Destinations Example", Find<TextBox>(authorize, "textBox1").Text);
 
                 // The prompt is answered while it is shown, as the user pastes the code from the page.
@@ -124,15 +111,15 @@ namespace Backend.Tests
                     var prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == LocalStrings.AuthorizationPromptTitle);
                     if (prompt == null) return;
                     timer.Stop();
-                    Find<TextBox>(prompt, "codeTextBox").Text = CodeOnPage(FindControls<LinkLabel>(prompt).Single().Text);
+                    Find<TextBox>(prompt, "codeTextBox").Text = CodeOnPage(FindAll<LinkLabel>(prompt).Single().Text);
                     prompt.AcceptButton.PerformClick();
                 };
                 timer.Start();
                 authorize.authorizeButton.PerformClick();
                 timer.Dispose();
 
-                var profile = FindControls<ProfileControl>(control).Single();
-                WaitFor(() => Find<TextBox>(profile, "accountTextBox").Text == "Ann Example");
+                var profile = FindAll<ProfileControl>(control).Single();
+                Until(() => Find<TextBox>(profile, "accountTextBox").Text == "Ann Example");
                 Assert.Equal("Ann Example", Find<TextBox>(profile, "accountTextBox").Text);
                 Assert.Equal("ann@example.org", Find<RichTextBox>(profile, "emailTextBox").Text);
                 Find<TextBox>(profile, "folderNameTextBox").Text = "Backups";
@@ -158,9 +145,9 @@ namespace Backend.Tests
                 form.Show();
                 profile.Destination = destination;
                 var account = Find<TextBox>(profile, "accountTextBox");
-                WaitFor(() => account.Text == LocalStrings.ErrorHint);
+                Until(() => account.Text == LocalStrings.ErrorHint);
 
-                var errorIcon = FindControls<Net.Tortevik.Destination.CommonControls.Components.IconWithTooltip>(profile).Single();
+                var errorIcon = FindAll<Net.Tortevik.Destination.CommonControls.Components.IconWithTooltip>(profile).Single();
                 Assert.Equal(LocalStrings.ErrorHint, account.Text);
                 Assert.True(errorIcon.Visible);
                 Assert.Equal(configuration.Name, errorIcon.TooltipTitle);
@@ -170,7 +157,7 @@ namespace Backend.Tests
 
                 configuration.AccessToken = OAuth1Token("secret");
                 profile.UpdateProfileAsync();
-                WaitFor(() => account.Text == "Ann Example");
+                Until(() => account.Text == "Ann Example");
 
                 Assert.Equal("Ann Example", account.Text);
                 Assert.Equal("ann@example.org", Find<RichTextBox>(profile, "emailTextBox").Text);

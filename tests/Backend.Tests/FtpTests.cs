@@ -30,9 +30,9 @@ namespace Backend.Tests
         public FtpServerFixture()
         {
             Home = Directory.CreateDirectory(Path.Combine(_root, "home")).FullName;
-            FtpPort = FreePort();
-            ImplicitPort = FreePort();
-            SftpPort = FreePort();
+            FtpPort = TestSettings.FreePort();
+            ImplicitPort = TestSettings.FreePort();
+            SftpPort = TestSettings.FreePort();
             Run("chmod", "755 " + _root);
             Run("chmod", "777 " + Home);
             Run("openssl", string.Format("req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=127.0.0.1 -keyout {0}/tls.key -out {0}/tls.crt", _root));
@@ -75,15 +75,6 @@ namespace Backend.Tests
             Run("kill", _server.Id.ToString());
             _server.WaitForExit(10000);
             Directory.Delete(_root, true);
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private void WaitForPort(int port)

@@ -11,6 +11,8 @@ using Net.Tortevik.Destination.CommonControls.Configuration;
 using Net.Tortevik.Destination.Core;
 using Xunit;
 
+using static Backend.Tests.Dialogs;
+
 namespace Backend.Tests
 {
     /// <summary>
@@ -241,16 +243,6 @@ namespace Backend.Tests
             Assert.Contains("refresh token is unknown", error.InnerException.Message);
             Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(5));
             Assert.Empty(DriveTitles("a.bak"));
-        }
-
-        private static T Find<T>(Control parent) where T : Control
-        {
-            foreach (Control child in parent.Controls)
-            {
-                var found = child as T ?? Find<T>(child);
-                if (found != null) return found;
-            }
-            return null;
         }
     }
 }

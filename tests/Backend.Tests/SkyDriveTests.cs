@@ -17,6 +17,8 @@ using Net.Tortevik.Destination.SkyDrive.Controls;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
+using static Backend.Tests.Dialogs;
+
 namespace Backend.Tests
 {
     /// <summary>
@@ -32,10 +34,7 @@ namespace Backend.Tests
 
         public LiveApiFixture()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = TestSettings.FreePort();
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LiveApi.exe");
             var arguments = string.Format("{0} \"{1}\" --quota {2}", port, Path.Combine(Root, "server"), Quota);
             var mono = Type.GetType("Mono.Runtime") != null;
@@ -127,17 +126,6 @@ namespace Backend.Tests
             var path = Path.Combine(_dir, name);
             File.WriteAllText(path, text);
             return new FileInfo(path);
-        }
-
-        private static void Until(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(20))
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
         }
 
         [Fact]

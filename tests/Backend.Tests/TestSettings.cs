@@ -1,4 +1,6 @@
 using System.Configuration;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using Xunit;
 
@@ -13,6 +15,18 @@ namespace Backend.Tests
     /// </summary>
     internal static class TestSettings
     {
+        /// <summary>
+        /// A port of 127.0.0.1 that no one listens on, for a server a fixture starts.
+        /// </summary>
+        internal static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         internal static void Set(string key, string value)
         {
             var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);

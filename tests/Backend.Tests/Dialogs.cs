@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// Finds the controls of a settings view and runs the message loop while a view updates itself.
+    /// </summary>
+    internal static class Dialogs
+    {
+        /// <summary>
+        /// Every control of type T below parent, each parent before its children.
+        /// </summary>
+        internal static List<T> FindAll<T>(Control parent) where T : Control
+        {
+            var result = new List<T>();
+            foreach (Control child in parent.Controls)
+            {
+                if (child is T found) result.Add(found);
+                result.AddRange(FindAll<T>(child));
+            }
+            return result;
+        }
+
+        internal static T Find<T>(Control parent) where T : Control
+        {
+            return FindAll<T>(parent).First();
+        }
+
+        /// <summary>
+        /// Runs the message loop until the condition holds, 20 seconds at the most, and asserts it.
+        /// </summary>
+        internal static void Until(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(20))
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+    }
+}
