@@ -35,7 +35,7 @@ namespace Backend.Tests
         public AzuriteFixture()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Backend.sln")))
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Backend.slnx")))
                 dir = dir.Parent;
             var azurite = Path.Combine(dir.FullName, ".tools", "node_modules", ".bin", "azurite-blob");
             if (!File.Exists(azurite))
