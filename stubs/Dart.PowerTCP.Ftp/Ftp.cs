@@ -14,6 +14,11 @@ namespace Dart.PowerTCP.Ftp
     {
         private FtpClient _client;
 
+        /// <summary>
+        /// The folder of the last CWD, made current again on a new connection.
+        /// </summary>
+        private string _workingDirectory;
+
         public string Server { get; set; }
 
         public int ServerPort { get; set; }
@@ -61,6 +66,7 @@ namespace Dart.PowerTCP.Ftp
                 if (command.StartsWith("CWD ", StringComparison.OrdinalIgnoreCase))
                 {
                     client.SetWorkingDirectory(command.Substring(4));
+                    _workingDirectory = client.GetWorkingDirectory();
                     return true;
                 }
                 FtpReply reply = client.Execute(command);
@@ -168,14 +174,27 @@ namespace Dart.PowerTCP.Ftp
                 DataConnectionReadTimeout = Timeout,
                 TransferChunkSize = BlockSize,
                 RetryAttempts = 1,
+                TimeConversion = FtpDate.LocalTime,
             };
             NetworkCredential credentials = UseAuthentication
                 ? new NetworkCredential(Username, Password)
                 : new NetworkCredential("anonymous", "anonymous");
             var client = new FtpClient(Server, credentials, ServerPort, config);
             client.LegacyLogger = OnLog;
+            try
+            {
+                client.Connect();
+                if (_workingDirectory != null)
+                {
+                    client.SetWorkingDirectory(_workingDirectory);
+                }
+            }
+            catch
+            {
+                client.Dispose();
+                throw;
+            }
             _client = client;
-            client.Connect();
             return client;
         }
 

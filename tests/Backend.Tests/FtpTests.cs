@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
@@ -11,7 +10,10 @@ using DestinationsExample;
 using Net.Tortevik.Destination.CommonControls.Configuration;
 using Net.Tortevik.Destination.Core;
 using Net.Tortevik.Destination.FTP;
+using Net.Tortevik.Destination.Resources;
 using Xunit;
+
+using static Backend.Tests.Dialogs;
 
 namespace Backend.Tests
 {
@@ -68,6 +70,14 @@ namespace Backend.Tests
             var name = Guid.NewGuid().ToString("N");
             Run("chmod", "777 " + Directory.CreateDirectory(Path.Combine(Home, name)).FullName);
             return name;
+        }
+
+        /// <summary>
+        /// Ends the open sessions, as a dropped connection does.
+        /// </summary>
+        public void DropSessions()
+        {
+            Run("pkill", "-P " + _server.Id);
         }
 
         public void Dispose()
@@ -172,11 +182,15 @@ namespace Backend.Tests
             return configuration;
         }
 
-        private IBackupDestination Create(FtpDestinationConfiguration configuration)
+        private IBackupDestination Create(FtpDestinationConfiguration configuration, Action<string> onLog = null)
         {
             var destination = configuration.CreateDestination();
             var logger = new DefaultLogger();
-            logger.OnLog += (sender, e) => _log.Add(e.Record.Message);
+            logger.OnLog += (sender, e) =>
+            {
+                _log.Add(e.Record.Message);
+                onLog?.Invoke(e.Record.Message);
+            };
             ((BackupDestinationBase)destination).SetLogger(logger);
             return destination;
         }
@@ -195,14 +209,11 @@ namespace Backend.Tests
             return Directory.GetFiles(ServerFolder).Select(Path.GetFileName).OrderBy(x => x).ToArray();
         }
 
-        [Theory]
-        [InlineData(FtpDataConnection.Passive)]
-        [InlineData(FtpDataConnection.Active)]
-        public void Worker_uploads_files_then_search_delete_and_cleanup_work(FtpDataConnection dataConnection)
+        [Fact]
+        public void Worker_uploads_files_then_search_delete_and_cleanup_work()
         {
             var errors = new List<DestinationException>();
             var configuration = Configure();
-            configuration.DataConnection = dataConnection;
             configuration.TraceLog = true;
             var a = Local("a.zip", 5000);
 
@@ -212,7 +223,7 @@ namespace Backend.Tests
             Assert.Equal(DestinationResult.State.Success, result.Items.Single().Result);
             Assert.Equal(new[] { "a.zip", "b.bak" }, ServerFiles());
             Assert.Equal(File.ReadAllBytes(a.FullName), File.ReadAllBytes(Path.Combine(ServerFolder, "a.zip")));
-            Assert.Contains(_log, x => x.Contains(dataConnection == FtpDataConnection.Active ? "> PORT" : "> PASV"));
+            Assert.Contains(_log, x => x.Contains("> PASV"));
 
             var files = Create(configuration).Files;
             Assert.Equal(new[] { "a.zip" }, files.Search("", "*.zip").Select(x => x.Name));
@@ -223,6 +234,66 @@ namespace Backend.Tests
             File.SetLastWriteTime(Path.Combine(ServerFolder, "d.tmp"), DateTime.Now.AddDays(-2));
             files.Cleanup(new ExampleCleanupHandler(), () => false);
             Assert.Equal(new[] { "c.zip" }, ServerFiles());
+        }
+
+        [Fact]
+        public void Active_data_connection_uploads_a_file()
+        {
+            var configuration = Configure();
+            configuration.DataConnection = FtpDataConnection.Active;
+            configuration.TraceLog = true;
+
+            Create(configuration).Files.UploadFile(Local("a.zip", 100));
+
+            Assert.Equal(new[] { "a.zip" }, ServerFiles());
+            Assert.Contains(_log, x => x.Contains("> PORT"));
+        }
+
+        [Fact]
+        public void Listing_dates_are_local_times_for_cleanup()
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                File.WriteAllText(Path.Combine(ServerFolder, "fresh.tmp"), "x");
+                File.SetLastWriteTime(Path.Combine(ServerFolder, "fresh.tmp"), DateTime.Now.AddHours(-20));
+                File.WriteAllText(Path.Combine(ServerFolder, "stale.tmp"), "x");
+                File.SetLastWriteTime(Path.Combine(ServerFolder, "stale.tmp"), DateTime.Now.AddHours(-30));
+
+                Create(Configure()).Files.Cleanup(new ExampleCleanupHandler(), () => false);
+
+                Assert.Equal(new[] { "fresh.tmp" }, ServerFiles());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
+        public void A_part_after_a_dropped_connection_continues_the_file_in_its_folder()
+        {
+            var configuration = Configure();
+            configuration.PartLength = 1000;
+            var file = Local("a.zip", 3500);
+            var dropped = false;
+            var destination = Create(configuration, message =>
+            {
+                if (!dropped && message == "Uploading part from 1000 to 2000 bytes.")
+                {
+                    dropped = true;
+                    _server.DropSessions();
+                }
+            });
+
+            destination.Files.UploadFile(file);
+
+            Assert.Contains(Strings.TryingActionAgain, _log);
+            Assert.Equal(File.ReadAllBytes(file.FullName), File.ReadAllBytes(Path.Combine(ServerFolder, "a.zip")));
+            Assert.False(File.Exists(Path.Combine(_server.Home, "a.zip")));
         }
 
         [Fact]
@@ -265,25 +336,21 @@ namespace Backend.Tests
                 form.Controls.Add(control);
                 control.Configuration = configuration;
                 form.Show();
-                var ftpControl = control.Controls.Cast<Control>().SelectMany(Descendants).OfType<FtpConfigurationControl>().Single();
-                var uriBox = Descendants(ftpControl).OfType<TextBox>().Single(x => x.Text == configuration.Uri);
+                var ftpControl = FindAll<FtpConfigurationControl>(control).Single();
+                var uriBox = FindAll<TextBox>(ftpControl).Single(x => x.Text == configuration.Uri);
                 var saved = false;
                 control.ConfirmConfiguration += (sender, e) => saved = true;
+                var checkedOnce = false;
+                control.ConsistencyCheckComplete += (sender, e) => checkedOnce = true;
+                Until(() => checkedOnce);
 
                 uriBox.Text = configuration.Uri + "/sub";
-                Thread.Sleep(500);
-                Application.DoEvents();
                 control.okButton.PerformClick();
 
                 Assert.True(saved);
                 Assert.Equal(configuration.Uri + "/sub", ((FtpDestinationConfiguration)control.Configuration).Uri);
                 Assert.Equal(configuration.UserName, ((FtpDestinationConfiguration)control.Configuration).UserName);
             }
-        }
-
-        private static IEnumerable<Control> Descendants(Control control)
-        {
-            return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(Descendants));
         }
 
         [Theory]
@@ -339,14 +406,18 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void Wrong_password_is_refused()
+        public void Wrong_password_is_refused_and_each_attempt_logs_in_anew()
         {
-            var destination = Create(Configure(password: "wrong"));
+            var configuration = Configure(password: "wrong");
+            configuration.TraceLog = true;
+            var destination = Create(configuration);
 
             var e = Assert.Throws<DestinationException>(() => destination.Test.Test());
 
             Assert.Equal(3001, e.Code);
             Assert.Contains("Response: 530", e.InnerException.Message);
+            Assert.True(_log.Count(x => x.Contains("> PASS")) > 1);
+            Assert.DoesNotContain(_log, x => x.Contains("> CWD"));
         }
     }
 }
