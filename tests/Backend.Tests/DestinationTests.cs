@@ -98,6 +98,18 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void Verify_names_the_file_whose_size_differs_from_its_source()
+        {
+            var destination = Configure(new FolderDestinationConfiguration(), _target).CreateDestination();
+            File.WriteAllText(Path.Combine(_target, "a.zip"), "short");
+            string message;
+
+            Assert.False(destination.Files.VerifyFile(Local("a.zip"), "a.zip", out message));
+
+            Assert.Equal("Checksum failed: File 'a.zip' size is 5 bytes but it's source file has 11 bytes.", message);
+        }
+
+        [Fact]
         public void Cleanup_deletes_old_backups_and_stale_temporary_files()
         {
             var configuration = Configure(new FolderDestinationConfiguration(), _target);

@@ -226,7 +226,7 @@ namespace Net.Tortevik.Destination.Folder
                 // Verification compares only the byte length, not the content.
                 result = (localFile.Length == remoteFi.Length);
 
-                message = result ? String.Empty : String.Format(LocalStrings.FilesSizeNotEqualsMessage, remoteFi.Length, localFile.Length);
+                message = result ? String.Empty : String.Format(LocalStrings.FilesSizeNotEqualsMessage, remoteFi.Name, remoteFi.Length, localFile.Length);
             }
             catch (UnauthorizedAccessException e)
             {
