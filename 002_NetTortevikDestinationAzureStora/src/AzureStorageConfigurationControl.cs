@@ -63,6 +63,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 			foreach (Control box in new Control[] { accountNameTextBox, accessKeyTextBox, containerNameTextBox, pathTextBox, useHttpsCheckBox })
 				foreach (Binding binding in box.DataBindings)
 					binding.WriteValue();
+			Destination.Consistency.CheckConsistency();
 		}
 
 		public int LicenseLevel { get; set; }

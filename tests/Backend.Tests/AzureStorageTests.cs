@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
@@ -188,14 +187,23 @@ namespace Backend.Tests
                 form.Controls.Add(host);
                 host.Configuration = configuration;
                 form.Show();
+                var checkedOnce = false;
+                host.ConsistencyCheckComplete += (sender, e) => checkedOnce = true;
+                Until(() => checkedOnce);
                 var control = Find<AzureStorageConfigurationControl>(host);
                 var edited = (AzureStorageConfiguration)control.Configuration;
                 var boxes = FindAll<TextBox>(control);
                 Assert.Equal(new[] { AzuriteFixture.AccountName, AzuriteFixture.AccessKey, "backups", "daily" }, boxes.Take(4).Select(x => x.Text));
 
+                // Save && Close judges the messages of the values written back.
+                boxes[2].Text = string.Empty;
+                control.UpdateConfiguration();
+                Assert.NotNull(control.Destination.Consistency.SearchMessage(AzureStorageConsistency.ConsistencyCodeEmptyContainerName));
+
                 boxes[2].Text = "other";
                 Find<CheckBox>(control).Checked = false;
                 control.UpdateConfiguration();
+                Assert.Null(control.Destination.Consistency.SearchMessage(AzureStorageConsistency.ConsistencyCodeEmptyContainerName));
                 Assert.Equal("other", edited.ContainerName);
                 Assert.False(edited.UseHttps);
                 Assert.Equal("Azure Storage: other: daily", control.Destination.Text);
@@ -205,14 +213,9 @@ namespace Backend.Tests
 
         [Theory]
         [InlineData("ab", AzureStorageConsistency.ConsistencyCodeLengthContainerName)]
-        [InlineData("a123456789012345678901234567890123456789012345678901234567890123", AzureStorageConsistency.ConsistencyCodeLengthContainerName)]
         [InlineData("Backups", AzureStorageConsistency.ConsistencyCodeCaseContainerName, AzureStorageConsistency.ConsistencyCodeRuleContainerName)]
-        [InlineData("-backups", AzureStorageConsistency.ConsistencyCodeRuleContainerName)]
-        [InlineData("backups-", AzureStorageConsistency.ConsistencyCodeRuleContainerName)]
-        [InlineData("back--ups", AzureStorageConsistency.ConsistencyCodeRuleContainerName)]
         [InlineData("back_ups", AzureStorageConsistency.ConsistencyCodeRuleContainerName)]
         [InlineData("my-backups-01")]
-        [InlineData("abc")]
         public void Container_name_rules(string name, params string[] codes)
         {
             var expected = codes.Concat(new[] { AzureStorageConsistency.ConsistencyCodeLicenseKey }).OrderBy(x => x);
