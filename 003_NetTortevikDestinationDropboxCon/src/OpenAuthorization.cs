@@ -66,7 +66,17 @@ namespace Net.Tortevik.Destination.Dropbox.Controls
             {
                 var table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 1 };
                 var linkLabel = new LinkLabel { Text = authorizeUrl, AutoSize = true, MaximumSize = new System.Drawing.Size(430, 0) };
-                linkLabel.LinkClicked += (sender, e) => Process.Start(authorizeUrl);
+                linkLabel.LinkClicked += (sender, e) =>
+                {
+                    try
+                    {
+                        Process.Start(authorizeUrl);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, LocalStrings.ErrorCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
+                };
                 var codeTextBox = new TextBox { Name = "codeTextBox", Dock = DockStyle.Fill };
                 var okButton = new Button { Text = LocalStrings.OkButtonText, DialogResult = DialogResult.OK };
                 var cancelButton = new Button { Text = LocalStrings.CancelButtonText, DialogResult = DialogResult.Cancel };
@@ -80,6 +90,7 @@ namespace Net.Tortevik.Destination.Dropbox.Controls
                 form.Controls.Add(table);
                 form.AcceptButton = okButton;
                 form.CancelButton = cancelButton;
+                form.ActiveControl = codeTextBox;
 
                 var owningForm = owner != null ? owner.FindForm() : null;
                 return form.ShowDialog(owningForm) == DialogResult.OK ? codeTextBox.Text : null;

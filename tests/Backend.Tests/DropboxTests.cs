@@ -106,17 +106,21 @@ namespace Backend.Tests
 
                 // The prompt is answered while it is shown, as the user pastes the code from the page.
                 var timer = new Timer { Interval = 100 };
+                Control focused = null;
                 timer.Tick += (sender, e) =>
                 {
                     var prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == LocalStrings.AuthorizationPromptTitle);
                     if (prompt == null) return;
                     timer.Stop();
+                    focused = prompt.ActiveControl;
                     Find<TextBox>(prompt, "codeTextBox").Text = CodeOnPage(FindAll<LinkLabel>(prompt).Single().Text);
                     prompt.AcceptButton.PerformClick();
                 };
                 timer.Start();
                 authorize.authorizeButton.PerformClick();
                 timer.Dispose();
+                // A code pasted at once goes into the code box.
+                Assert.Equal("codeTextBox", focused.Name);
 
                 var profile = FindAll<ProfileControl>(control).Single();
                 Until(() => Find<TextBox>(profile, "accountTextBox").Text == "Ann Example");
