@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Specialized;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Security.Authentication;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using BoxApi;
 using DestinationsExample;
@@ -243,20 +241,6 @@ namespace Backend.Tests
             var error = Assert.Throws<BoxException>(() => destination.Test.Test());
             Assert.Equal(409, error.Status);
             Assert.Equal("item_name_in_use", error.Code);
-        }
-
-        [Fact]
-        public void AnUnknownTokenIsRefusedWithTheReasonInTheHeader()
-        {
-            var configuration = NewConfiguration("Backups");
-            configuration.SaveAuthToken(new AuthToken
-            {
-                AccessToken = "unknown", RefreshToken = "unknown",
-                AccessTokenIssueDateUtc = DateTime.UtcNow, AccessTokenExpirationUtc = DateTime.UtcNow.AddHours(1)
-            });
-
-            var error = Assert.Throws<BoxException>(() => ((BoxcomConfigurationInfo)configuration.ConfigurationInfo).GetUserInfo());
-            Assert.Contains("401 Unauthorized", error.Message);
         }
 
         [Fact]

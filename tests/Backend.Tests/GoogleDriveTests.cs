@@ -57,8 +57,7 @@ namespace Backend.Tests
                 };
             connection.CreateAuthorization();
             // The account is then fetched in the background, which refreshes the stored token.
-            while (destination.IsBusy)
-                Thread.Sleep(50);
+            Until(() => !destination.IsBusy);
         }
 
         private FileInfo LocalFile(string name, int length)
@@ -101,9 +100,7 @@ namespace Backend.Tests
 
             Assert.NotEmpty(configuration.ConfigurationInfo.LoadExternalCommonData("Info.AccessToken", string.Empty));
             Assert.NotEmpty(configuration.ConfigurationInfo.LoadExternalCommonData("Info.RefreshToken", string.Empty));
-            for (var i = 0; i < 100 && destination.Text != Environment.UserName + ": Backups"; i++)
-                Thread.Sleep(100);
-            Assert.Equal(Environment.UserName + ": Backups", destination.Text);
+            Until(() => destination.Text == Environment.UserName + ": Backups");
         }
 
         [Fact]
