@@ -416,7 +416,7 @@ namespace Backend.Tests
 
             Assert.Equal(3001, e.Code);
             Assert.Contains("Response: 530", e.InnerException.Message);
-            Assert.True(_log.Count(x => x.Contains("> PASS")) > 1);
+            Assert.Equal(_log.Count(x => x == Strings.TryingActionAgain) + 1, _log.Count(x => x.Contains("> PASS")));
             Assert.DoesNotContain(_log, x => x.Contains("> CWD"));
         }
     }

@@ -32,6 +32,8 @@ namespace Net.Tortevik.Destination.FTP
             else
             {
                 var client = this.FtpClient;
+                // Another attempt opens the same client: its handler is not added twice.
+                client.Trace -= OnTraceLog;
                 if (configuration.TraceLog)
                 {
                     client.Trace += OnTraceLog;
