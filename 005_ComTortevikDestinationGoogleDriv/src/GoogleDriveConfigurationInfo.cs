@@ -49,11 +49,13 @@ namespace Com.Tortevik.Destination.GoogleDrive
     {
       get
       {
-        if (_userinfo == null)
+        // The value read or fetched here is returned: the field may be reset meanwhile by a new authorization.
+        var userinfo = _userinfo;
+        if (userinfo == null)
         {
           lock (_syncRoot)
           {
-            if (_userinfo == null)
+            if ((userinfo = _userinfo) == null)
             {
               if (IsAuthorized())
               {
@@ -80,7 +82,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
                   data.Error = ex;
                 }
 
-                _userinfo = data;
+                _userinfo = userinfo = data;
                 IsUserinfoUpdated = true;
               }
               else
@@ -90,7 +92,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
             }
           }
         }
-        return _userinfo;
+        return userinfo;
       }
       set
       {

@@ -49,6 +49,8 @@ namespace Backend.Tests
         private static void SignIn(IDestinationConfiguration configuration, string code = null)
         {
             var destination = configuration.CreateDestination();
+            // The destination works out its first text in the background: the user signs in after it.
+            Until(() => !destination.IsBusy);
             var connection = (GoogleDriveDestinationConnection)destination.Connection;
             connection.OnInitializeAuthorization += (sender, e) =>
                 {
@@ -94,6 +96,7 @@ namespace Backend.Tests
         {
             var configuration = Configure("Backups");
             var destination = configuration.CreateDestination();
+            Until(() => !destination.IsBusy);
             Assert.False(((GoogleDriveConfigurationInfo)configuration.ConfigurationInfo).IsAuthorized());
 
             SignIn(configuration);
