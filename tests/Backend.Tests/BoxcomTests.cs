@@ -101,17 +101,6 @@ namespace Backend.Tests
             return configuration;
         }
 
-        /// <summary>
-        /// The destination once its background text update has ended, so that update's consistency
-        /// message does not race the test's own checks.
-        /// </summary>
-        private static IBackupDestination Created(BoxcomDestinationConfiguration configuration)
-        {
-            var destination = configuration.CreateDestination();
-            Until(() => !destination.IsBusy);
-            return destination;
-        }
-
         private FileInfo LocalFile(string name, string text)
         {
             var path = Path.Combine(_dir, name);

@@ -4,12 +4,13 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using Net.Tortevik.Destination.Core;
 using Xunit;
 
 namespace Backend.Tests
 {
     /// <summary>
-    /// Finds the controls of a settings view and runs the message loop while a view updates itself.
+    /// Finds the controls of a settings view and runs the message loop while a view or destination updates itself.
     /// </summary>
     internal static class Dialogs
     {
@@ -44,6 +45,17 @@ namespace Backend.Tests
                 Thread.Sleep(20);
             }
             Assert.True(condition());
+        }
+
+        /// <summary>
+        /// The configuration's destination once its background text update has ended, as the user sees it
+        /// before acting, so that update does not race the test's own steps.
+        /// </summary>
+        internal static IBackupDestination Created(IDestinationConfiguration configuration)
+        {
+            var destination = configuration.CreateDestination();
+            Until(() => !destination.IsBusy);
+            return destination;
         }
     }
 }

@@ -48,9 +48,8 @@ namespace Backend.Tests
         /// </summary>
         private static void SignIn(IDestinationConfiguration configuration, string code = null)
         {
-            var destination = configuration.CreateDestination();
             // The destination works out its first text in the background: the user signs in after it.
-            Until(() => !destination.IsBusy);
+            var destination = Created(configuration);
             var connection = (GoogleDriveDestinationConnection)destination.Connection;
             connection.OnInitializeAuthorization += (sender, e) =>
                 {
@@ -95,8 +94,7 @@ namespace Backend.Tests
         public void Sign_in_saves_the_token_and_shows_the_account()
         {
             var configuration = Configure("Backups");
-            var destination = configuration.CreateDestination();
-            Until(() => !destination.IsBusy);
+            var destination = Created(configuration);
             Assert.False(((GoogleDriveConfigurationInfo)configuration.ConfigurationInfo).IsAuthorized());
 
             SignIn(configuration);

@@ -112,14 +112,6 @@ namespace Backend.Tests
             return configuration;
         }
 
-        /// <summary>The destination once its background text update has ended.</summary>
-        private static IBackupDestination Created(SkyDriveDestinationConfiguration configuration)
-        {
-            var destination = configuration.CreateDestination();
-            Until(() => !destination.IsBusy);
-            return destination;
-        }
-
         private FileInfo LocalFile(string name, string text)
         {
             var path = Path.Combine(_dir, name);
