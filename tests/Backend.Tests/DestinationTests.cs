@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using DestinationsExample;
 using Net.Tortevik.Destination.CommonControls.Configuration;
@@ -233,6 +235,130 @@ namespace Backend.Tests
                     return 4;
                 }
             }
+        }
+
+        /// <summary>
+        /// A folder configuration whose destination runs Script as its test and Check as its consistency check.
+        /// </summary>
+        private class ScriptedConfiguration : FolderDestinationConfiguration
+        {
+            internal Action<BackgroundWorker> Script;
+            internal Action Check;
+
+            protected override DestinationConfigurationBase CreateClone()
+            {
+                return new ScriptedConfiguration { Script = Script, Check = Check };
+            }
+
+            protected override IBackupDestination DoCreateDestination()
+            {
+                return new ScriptedDestination();
+            }
+        }
+
+        private class ScriptedDestination : FolderDestination
+        {
+            protected override IDestinationTest CreateTest()
+            {
+                return new ScriptedTest(this);
+            }
+
+            protected override IDestinationConsistency CreateConsistency()
+            {
+                return new ScriptedConsistency(this);
+            }
+        }
+
+        private class ScriptedTest : DestinationTestBase
+        {
+            public ScriptedTest(IBackupDestination destination) : base(destination)
+            {
+            }
+
+            public override string TestSuccessfullyText => "done";
+
+            public override string TestTitle => "scripted";
+
+            protected override void DoTest()
+            {
+                ((ScriptedConfiguration)Destination.Configuration).Script(Worker);
+            }
+        }
+
+        private class ScriptedConsistency : DestinationConsistencyBase
+        {
+            public ScriptedConsistency(IBackupDestination destination) : base(destination)
+            {
+            }
+
+            protected override void DoCheckConsistency()
+            {
+                ((ScriptedConfiguration)Destination.Configuration).Check?.Invoke();
+            }
+        }
+
+        [Fact]
+        public void Cancel_in_the_test_dialog_cancels_the_running_test()
+        {
+            bool started = false, cancelled = false;
+            var configuration = Configure(new ScriptedConfiguration
+            {
+                Script = worker =>
+                {
+                    started = true;
+                    cancelled = SpinWait.SpinUntil(() => worker.CancellationPending, 20000);
+                }
+            }, _target);
+            using (var form = new TestProgressForm { Destination = configuration.CreateDestination() })
+            {
+                form.Show();
+                Until(() => started);
+
+                ((Button)form.Controls.Find("cancelButton", true)[0]).PerformClick();
+
+                Until(() => cancelled);
+                Assert.Null(form.Result);
+            }
+        }
+
+        [Fact]
+        public void Asynchronous_test_reports_any_exception_as_a_failure()
+        {
+            var destination = Configure(new ScriptedConfiguration
+            {
+                Script = worker => { throw new IOException("disk gone"); }
+            }, _target).CreateDestination();
+            var outcomes = new List<string>();
+            destination.Test.TestException += (sender, e) => outcomes.Add("failed");
+            destination.Test.TestSuccess += (sender, e) => outcomes.Add("success");
+
+            destination.Test.TestAsync();
+            Until(() => outcomes.Count == 1);
+            Assert.Equal("failed", outcomes.Single());
+            Assert.Equal(TestResult.Failed, destination.Test.Result.Result);
+            Assert.Contains("disk gone", destination.Test.Result.Message);
+        }
+
+        [Fact]
+        public void Asynchronous_consistency_check_that_throws_reports_an_error_message()
+        {
+            var fail = true;
+            var destination = Configure(new ScriptedConfiguration
+            {
+                Check = () => { if (fail) throw new IOException("settings unreadable"); }
+            }, _target).CreateDestination();
+            var completed = 0;
+            destination.Consistency.ConsistencyCheckComplete += (sender, e) => completed++;
+
+            destination.Consistency.CheckConsistencyAsync();
+            Until(() => completed == 1);
+            var message = destination.Consistency.Messages.Single();
+            Assert.Equal(ConsistencyType.Error, message.Type);
+            Assert.Contains("settings unreadable", message.Text);
+
+            fail = false;
+            destination.Consistency.CheckConsistency();
+            Assert.Empty(destination.Consistency.Messages);
         }
 
         [Fact]

@@ -378,6 +378,20 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void Sftp_full_address_gives_its_host_and_port_and_without_a_port_the_protocol_default()
+        {
+            var configuration = Configure(FtpProtocol.Sftp);
+            configuration.Uri = string.Format("sftp://127.0.0.1:{0}/", _server.SftpPort);
+            configuration.Port = 0;
+
+            Create(configuration).Files.UploadFile(Local("a.zip", 10));
+
+            Assert.Equal(new[] { "a.zip" }, ServerFiles());
+            configuration.Uri = "sftp://backup.example.com/daily";
+            Assert.Equal(22, configuration.GetPortNumber());
+        }
+
+        [Fact]
         public void Upload_in_parts_writes_the_whole_file()
         {
             var configuration = Configure();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Net.Tortevik.Destination.Utils;
 
 namespace Net.Tortevik.Destination.Core
 {
@@ -15,6 +16,11 @@ namespace Net.Tortevik.Destination.Core
         /// </summary>
         private volatile List<IConsistencyMessage> _messages;
         private readonly object _syncRoot = new object();
+
+        /// <summary>
+        /// The code of the message that reports an asynchronous check that threw.
+        /// </summary>
+        public const string ConsistencyCodeCheckError = "check:error";
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DestinationConsistencyBase"/> class.
@@ -200,6 +206,7 @@ namespace Net.Tortevik.Destination.Core
             // Begin and Complete bracket the check even when no messages change; an exception in
             // DoCheckConsistency skips Complete.
             RaiseConsistencyCheckBegin(System.EventArgs.Empty);
+            RemoveMessages(ConsistencyCodeCheckError);
             DoCheckConsistency();
             RaiseConsistencyCheckComplete(System.EventArgs.Empty);
         }
@@ -210,6 +217,7 @@ namespace Net.Tortevik.Destination.Core
         public void CheckConsistencyAsync()
         {
             RaiseConsistencyCheckBegin(System.EventArgs.Empty);
+            RemoveMessages(ConsistencyCodeCheckError);
             BackgroundWorker worker = new BackgroundWorker
                                           {
                                               WorkerReportsProgress = true,
@@ -242,6 +250,12 @@ namespace Net.Tortevik.Destination.Core
                         // Dispose fires Disposed, which clears Worker before Complete is raised,
                         // so IsBusy reads false inside Complete handlers.
                         bw.Dispose();
+                        // A check that threw is reported as an error message, which the next check
+                        // removes.
+                        if (args.Error != null)
+                        {
+                            AddMessage(new DefaultConsistencyMessage(ConsistencyCodeCheckError, ConsistencyType.Error, args.Error.GetFullMessage(), 0));
+                        }
                         RaiseConsistencyCheckComplete(System.EventArgs.Empty);
                     };
             worker.Disposed += (sender, args) => Worker = null;

@@ -102,7 +102,7 @@ namespace Net.Tortevik.Destination.Core
                     {
                         // Only DestinationException is captured as the result; any other exception
                         // propagates through BackgroundWorker into args.Error, which the
-                        // completion handler does not inspect, so it is reported as success.
+                        // completion handler reports as a failure.
                         args.Result = exception;
                     }
                     finally
@@ -119,8 +119,8 @@ namespace Net.Tortevik.Destination.Core
             worker.RunWorkerCompleted += (sender, args) =>
                 {
                     // Cleared before the events are raised, so handlers observe the test as
-                    // finished.
-                    IsBusy = false;
+                    // finished; an earlier run ending while a newer one runs leaves it set.
+                    if (Worker == worker) IsBusy = false;
                     if (args.Cancelled)
                     {
                         // raise cancelled
@@ -128,8 +128,11 @@ namespace Net.Tortevik.Destination.Core
                     }
                     else
                     {
-                        // check for exception
-                        DestinationException exception = args.Result as DestinationException;
+                        // check for exception; any other exception from DoTest is wrapped as the
+                        // worker does, and Result, which would rethrow it, is not read then
+                        DestinationException exception = args.Error != null
+                            ? new DestinationException(1002, "Destination exception", args.Error)
+                            : args.Result as DestinationException;
                         if (exception != null)
                         {
                             // raise exception
@@ -149,7 +152,7 @@ namespace Net.Tortevik.Destination.Core
                         bw.Dispose();
                     }
                 };
-            worker.Disposed += (sender, args) => Worker = null;
+            worker.Disposed += (sender, args) => { if (Worker == worker) Worker = null; };
             // run check
             IsBusy = true;
             worker.RunWorkerAsync();
@@ -357,6 +360,7 @@ namespace Net.Tortevik.Destination.Core
             if (result != null)
             {
                 result.Result = TestResult.Success;
+                result.Message = string.Empty;
             }
         }
 

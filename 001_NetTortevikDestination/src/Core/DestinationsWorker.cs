@@ -175,7 +175,7 @@ namespace Net.Tortevik.Destination.Core
         {
             // A new worker is created on every call; calling this while a previous run is still
             // busy replaces the Worker reference, so CancelAsync and logging then target only the
-            // newest worker.
+            // newest worker, which the previous one's end leaves in place.
             Worker = CreateBackroundWorker();
             Worker.RunWorkerAsync(this);
         }
@@ -213,16 +213,22 @@ namespace Net.Tortevik.Destination.Core
                 };
 
             // Clearing Worker on dispose makes the inner logger fall back to logging directly once
-            // a run has finished.
+            // a run has finished; a newer run's worker is kept.
             worker.Disposed += (sender, args) =>
                 {
-                    Worker = null;
+                    if (Worker == worker) Worker = null;
                 };
             
             // The worker disposes itself when it completes, which through Disposed resets Worker
             // to null.
             worker.RunWorkerCompleted += (sender, args) =>
                 {
+                    // A run that threw outside an upload, such as in CheckExecution, is reported
+                    // as the upload errors are.
+                    if (args.Error != null)
+                    {
+                        RaiseDestinationException(new DestinationExceptionEventArgs(new DestinationException(1002, "Destination exception", args.Error)));
+                    }
                     var backgroundWorker = sender as BackgroundWorker;
                     if (backgroundWorker != null)
                     {

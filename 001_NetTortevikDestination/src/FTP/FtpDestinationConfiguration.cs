@@ -263,7 +263,7 @@ namespace Net.Tortevik.Destination.FTP
             }
         }
 
-        public static readonly Regex RexHost = new Regex("^(\\d{1,3}(\\.\\d{1,3}){3})|((\\w|-)+(\\.(\\w|-)+)*\\.\\w{2,})$");
+        public static readonly Regex RexHost = new Regex("^(?:(\\d{1,3}(\\.\\d{1,3}){3})|((\\w|-)+(\\.(\\w|-)+)*\\.\\w{2,}))$");
 
         internal int GetPortNumber()
         {
@@ -273,7 +273,8 @@ namespace Net.Tortevik.Destination.FTP
                 if (System.Uri.IsWellFormedUriString(Uri, UriKind.Absolute))
                 {
                     var uri = new System.Uri(Uri);
-                    port = uri.Port == 0 ? GetDefaultPortNumber(this.Protocol) : uri.Port;
+                    // A scheme with no known default port, such as sftp, gives -1 when no port is written.
+                    port = uri.Port <= 0 ? GetDefaultPortNumber(this.Protocol) : uri.Port;
                 }
                 else
                 {

@@ -136,8 +136,15 @@ namespace Net.Tortevik.Destination.FTP
             var sftpClient = this.sftpClient;
             if (sftpClient != null)
             {
-                sftpClient.Disconnect();
-                this.SftpClient = null;
+                try
+                {
+                    sftpClient.Disconnect();
+                }
+                finally
+                {
+                    sftpClient.Dispose();
+                    this.SftpClient = null;
+                }
             }
         }
 
@@ -201,7 +208,9 @@ namespace Net.Tortevik.Destination.FTP
                         if (this.sftpClient == null)
                         {
                             var configuration = this.Destination.Configuration as FtpDestinationConfiguration;
-                            SftpClient client = new SftpClient(configuration.Uri, configuration.Port, configuration.UserName, configuration.Password);
+                            // A full address such as sftp://host:port/path gives its host and port.
+                            string host = System.Uri.IsWellFormedUriString(configuration.Uri, UriKind.Absolute) ? new System.Uri(configuration.Uri).Host : configuration.Uri;
+                            SftpClient client = new SftpClient(host, configuration.GetPortNumber(), configuration.UserName, configuration.Password);
                             this.sftpClient = client;
                         }
                     }

@@ -162,7 +162,9 @@ namespace Net.Tortevik.Destination.Folder
 
             try
             {
-                if (String.IsNullOrEmpty(directoryPath))
+                // The configured folder must be set; a subfolder alone would be read from the
+                // working directory.
+                if (String.IsNullOrEmpty(GetPath()))
                     throw new InvalidOperationException(LocalStrings.PathNotSpecifiedMessage);
 
                 String[] files = String.IsNullOrEmpty(searchPattern) ? Directory.GetFiles(directoryPath) : Directory.GetFiles(directoryPath, searchPattern);

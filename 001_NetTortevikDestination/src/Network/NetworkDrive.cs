@@ -75,7 +75,7 @@ namespace Net.Tortevik.Destination.Network
             // Command fromat: net use x: \\fileserver\something /user:username password
             var make = localDrive == null 
                 ? string.Empty
-                : (localDrive.Length > 1 && localDrive.EndsWith(":") == false
+                : (localDrive.Length > 0 && localDrive.EndsWith(":") == false
                     ? localDrive + ":"
                     : localDrive);
 
@@ -140,6 +140,7 @@ namespace Net.Tortevik.Destination.Network
                 AttemptsPause);
 
             var exitCode = mapProc.ExitCode;
+            mapProc.Dispose();
 
             if (exitCode == 2 && string.IsNullOrEmpty(errorLog) == false)
             {
@@ -240,6 +241,7 @@ namespace Net.Tortevik.Destination.Network
             unmapProc.WaitForExit();
 
             var exitCode = unmapProc.ExitCode;
+            unmapProc.Dispose();
             if (exitCode != 0)
             {
                 throw new InvalidOperationException(errorLog);

@@ -107,9 +107,9 @@ namespace Net.Tortevik.Destination.Utils
             }
 
             string[] nameParts = serverName.Split('\\');
-            // A name without a backslash is treated as an instance on the local machine.
-            string machineName = nameParts.Length > 1 ? nameParts[0] : ".";
-            string instanceName = nameParts.Length > 1 ? nameParts[1] : nameParts[0];
+            // A name without a backslash is the default instance on that machine.
+            string machineName = nameParts[0];
+            string instanceName = nameParts.Length > 1 ? nameParts[1] : ".";
             // A bare "." is taken as the default instance; other names map to the "MSSQL$name"
             // service, e.g. "INST" gives "MSSQL$INST".
             string serviceName = instanceName == "." ? "MSSQLSERVER" : string.Format("MSSQL${0}", instanceName);
@@ -120,11 +120,12 @@ namespace Net.Tortevik.Destination.Utils
             {
                 using (var searcher = new ManagementObjectSearcher(scope, queryString))
                 {
-                    ManagementObjectCollection records = searcher.Get();
+                    using (ManagementObjectCollection records = searcher.Get())
                     foreach (ManagementBaseObject record in records)
                     {
                         object startName = record["startname"];
                         user = startName != null ? startName.ToString() : string.Empty;
+                        record.Dispose();
                         // Only the first matching service is read.
                         break;
                     }

@@ -64,6 +64,11 @@ namespace Net.Tortevik.Destination.CommonControls.Configuration
                 configurationPanel.Controls.Add(control);
                 conf = control as IConfigurationControl;
             }
+            else
+            {
+                // The control is reused: its previous destination's handlers are detached first.
+                ResetConfiguration(false);
+            }
 
             if (conf != null)
             {
@@ -73,8 +78,8 @@ namespace Net.Tortevik.Destination.CommonControls.Configuration
                 // Handlers are attached after the check starts, so events raised synchronously by
                 // it are not forwarded.
                 conf.Destination.Consistency.CheckConsistencyAsync();
-                // Handlers are attached on every call, but only ResetConfiguration detaches them;
-                // reusing the same control type adds them again.
+                // Handlers are attached on every call, to the new destination; ResetConfiguration
+                // has detached them from the previous one.
                 conf.Destination.Test.TestSuccess += OnTestSuccess;
                 conf.Destination.Test.TestException += OnTestException;
                 conf.Destination.Test.TestCancelled += OnTestCancelled;
@@ -85,7 +90,7 @@ namespace Net.Tortevik.Destination.CommonControls.Configuration
             Text = configuration.Name;
         }
 
-        private void ResetConfiguration()
+        private void ResetConfiguration(bool removeControl = true)
         {
             var conf = GetConfigurationControl();
             if (conf != null)
@@ -96,7 +101,13 @@ namespace Net.Tortevik.Destination.CommonControls.Configuration
                 conf.Destination.Consistency.ConsistencyChanged -= OnConsistencyChanged;
                 conf.Destination.Consistency.ConsistencyCheckComplete -= OnConsistencyCheckComplete;
             }
-            configurationPanel.Controls.Clear();
+            if (removeControl)
+            {
+                // The removed control is disposed with its window handles.
+                foreach (var control in configurationPanel.Controls.Cast<Control>().ToArray())
+                    control.Dispose();
+                configurationPanel.Controls.Clear();
+            }
         }
 
         private IConfigurationControl GetConfigurationControl()

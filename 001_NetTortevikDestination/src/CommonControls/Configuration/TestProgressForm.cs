@@ -27,7 +27,8 @@ namespace Net.Tortevik.Destination.CommonControls.Configuration
 			IBackupDestination destination = Destination;
 			if (destination != null)
 			{
-				IDestinationTest test = destination.Test;
+				// The running test is the clone's, started when the form was shown.
+				IDestinationTest test = Test;
 				// Requests cancellation and closes right away, without waiting for TestCancelled.
 				test.CancelTest();
 				progressLabel.Text = Strings.TestCancellingText;

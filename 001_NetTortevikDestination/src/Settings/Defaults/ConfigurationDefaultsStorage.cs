@@ -115,18 +115,19 @@ namespace Net.Tortevik.Destination.Settings.Defaults
             {
                 PropertyInfo pi = configurationProperty.Property;
 
-                // The setter runs even when no handler is attached or a handler throws, so the
-                // property gets whatever e.Value holds then.
+                // The setter runs even when no handler is attached, so the property gets whatever
+                // e.Value holds then; a handler that throws leaves the property as it is.
                 if (IsStoredType(pi.PropertyType))
                 {
                     // Arguments.
                     var e = new RestorePropertyEventArgs(configuration, pi.PropertyType, configurationProperty.ConfigurationAttribute);
 
                     // Getting saved value.
-                    RaiseRestoreProperty(e);
-
-                    // Set property value.
-                    pi.SetValue(value, e.Value, null);
+                    if (RaiseRestoreProperty(e))
+                    {
+                        // Set property value.
+                        pi.SetValue(value, e.Value, null);
+                    }
                 }
                 else if (pi.PropertyType.IsClass || pi.PropertyType.IsInterface)
                 {
@@ -146,7 +147,7 @@ namespace Net.Tortevik.Destination.Settings.Defaults
         /// <summary>
         /// Raises default destination properties values.
         /// </summary>
-        protected void RaiseRestoreProperty(RestorePropertyEventArgs e)
+        protected bool RaiseRestoreProperty(RestorePropertyEventArgs e)
         {
             var restoreProperyEvent = RestoreProperty;
             if (restoreProperyEvent != null)
@@ -160,9 +161,10 @@ namespace Net.Tortevik.Destination.Settings.Defaults
                 catch (Exception)
                 {
                     // The value is invalid, continue.
-                    return;
+                    return false;
                 }
             }
+            return true;
         }
 
         #endregion
