@@ -273,7 +273,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
         // No browser could be started (as under Mono without one): the page is opened by hand.
       }
 
-      var authCodeForm = new AuthCodeForm();
+      using var authCodeForm = new AuthCodeForm();
       if (authCodeForm.ShowDialog() == DialogResult.OK)
       {
         var authCode = authCodeForm.AuthCode;

@@ -220,9 +220,11 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 				return folder;
 			}
 			var cache = this.FileCache;
-			// Cached folders are reused until authorization is reset, which clears the cache.
-			if(cache.ContainsKey(path)) {
-				var result = cache[path];
+			// Cached folders are reused until authorization is reset, which clears the cache. They
+			// are keyed by start folder and path, as the same path may start from the root.
+			var key = startFolder.Id + "/" + path;
+			if(cache.ContainsKey(key)) {
+				var result = cache[key];
 				if(configuration.TraceLog) {
 					Destination.Logger.LogDebug(String.Format("{0} \tReturn from cache: {1}", Destination.Name, result.Title));
 				}
@@ -273,7 +275,7 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 				throw ex;
 			}
 			// Only the full path is cached, not its intermediate prefixes.
-			cache[path] = folder;
+			cache[key] = folder;
 			if(configuration.TraceLog) {
 				Destination.Logger.LogDebug(String.Format("{0} \tReturn: {1}", Destination.Name, folder.Title));
 			}
@@ -301,8 +303,9 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 				return folder;
 			}
 			var cache = this.FileCache;
-			if(cache.ContainsKey(path)) {
-				var file = cache[path];
+			var key = startFolder.Id + "/" + path;
+			if(cache.ContainsKey(key)) {
+				var file = cache[key];
 				if(configuration.TraceLog) {
 					Destination.Logger.LogDebug(String.Format("{0} \tReturn from cache: {1}", Destination.Name, file.Title));
 				}
@@ -330,7 +333,7 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 				}
 			}
 			if(folder != null) {
-				cache[path] = folder;
+				cache[key] = folder;
 				if(configuration.TraceLog) {
 					Destination.Logger.LogDebug(String.Format("{0} \tReturn: {1}", Destination.Name, folder.Title));
 				}
@@ -592,6 +595,10 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 			}
 			List<IRemoteFileInfo> result = new List<IRemoteFileInfo>();
 			File folder = this.GdGetFolderByPath(startFolder, path);
+			// A folder that does not exist yet holds no files.
+			if(folder == null) {
+				return result;
+			}
 			var driveService = GetDriveService();
 			var listRequest = driveService.Files.List();
 			listRequest.Q = String.Format(

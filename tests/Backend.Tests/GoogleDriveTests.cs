@@ -219,6 +219,7 @@ namespace Backend.Tests
 
             var files = destination.Files;
             Assert.Empty(files.Search(string.Empty, "*.zip"));
+            Assert.Empty(files.Search("Missing", string.Empty));
             Assert.False(files.IsFileExists("b.bak"));
             Assert.False(files.IsFileExists("Missing/a.bak"));
             Assert.False(files.IsFolderExists("Missing/Deeper"));
