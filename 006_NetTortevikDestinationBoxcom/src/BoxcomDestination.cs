@@ -78,6 +78,8 @@ namespace Net.Tortevik.Destination.Boxcom
 			return text;
 		}
 
+		private BackgroundWorker _textWorker;
+
 		/// <summary>
 		/// Shows a progress message, then replaces it with the account text or an error hint once
 		/// the worker completes.
@@ -87,6 +89,8 @@ namespace Net.Tortevik.Destination.Boxcom
 			IsBusy = true;
 
 			var backgroundWorker = new BackgroundWorker() { WorkerSupportsCancellation = true };
+			// Only the latest worker's result is shown, when the path changes while one runs.
+			_textWorker = backgroundWorker;
 				backgroundWorker.DoWork += (sender, args) =>
 				{
 					try
@@ -103,6 +107,7 @@ namespace Net.Tortevik.Destination.Boxcom
 
 				backgroundWorker.RunWorkerCompleted += (sender, args) =>
 				{
+					if (sender != _textWorker) return;
 					// Without this branch an exception from DoWork would be lost, since args.Error
 					// is not read.
 					var exception = args.Result as Exception;

@@ -28,7 +28,7 @@ namespace Net.Tortevik.Destination.Boxcom
 			logger.Debug("OpenConnection");
 			try
 			{
-				if (GetAuthToken() == null)
+				if (_authToken == null)
 				{
 					logger.Trace("OpenConnection. Auth token is null.");
 

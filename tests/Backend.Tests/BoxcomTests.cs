@@ -211,6 +211,36 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void AnOpenConnectionKeepsTheTokenItReadWhenOpened()
+        {
+            var configuration = SignedIn("Kept");
+            var destination = Created(configuration);
+            destination.Connection.IsActive = true;
+            ((ExampleJobDescription)configuration.JobDescription).RemoveExternalData();
+
+            destination.Files.UploadFile(LocalFile("a.zip", "kept"));
+
+            Assert.Equal("kept", File.ReadAllText(Stored("Kept/a.zip")));
+        }
+
+        [Fact]
+        public void DatesAreReadWithTheirOffsetWhateverTheCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
+            try
+            {
+                var date = JObject.Parse("{\"modified_at\": \"2013-01-02T10:00:00-08:00\"}").GetDateTimeValue("modified_at");
+
+                Assert.Equal(new DateTimeOffset(2013, 1, 2, 10, 0, 0, TimeSpan.FromHours(-8)).LocalDateTime, date);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void TheTextShowsUserAndPathAndFollowsThePath()
         {
             var configuration = SignedIn("Backups");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 
 namespace Net.Tortevik.Destination.Boxcom.Business
@@ -16,15 +17,16 @@ namespace Net.Tortevik.Destination.Boxcom.Business
         public static DateTime? GetDateTimeValue(this JObject data, string propertyName)
         {
             var token = data.GetValue(propertyName);
-            // Dates are parsed with the current culture; an unparsable value gives null rather
+            // A date the reader has already parsed is written back in the round-trip format with its
+            // offset, and read with the invariant culture; an unparsable value gives null rather
             // than an exception.
-            var stringValue = token == null ? string.Empty : token.Value<string>();
+            var stringValue = token == null ? string.Empty : ((JValue)token).ToString("o", CultureInfo.InvariantCulture);
             if (string.IsNullOrEmpty(stringValue))
             {
                 return null;
             }
             DateTime dateTime;
-            return DateTime.TryParse(stringValue, out dateTime) ? dateTime : (DateTime?)null;
+            return DateTime.TryParse(stringValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out dateTime) ? dateTime : (DateTime?)null;
         }
 
         public static int? GetIntValue(this JObject data, string propertyName)

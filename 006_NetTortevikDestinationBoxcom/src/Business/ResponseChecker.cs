@@ -52,7 +52,17 @@ namespace Net.Tortevik.Destination.Boxcom.Business
             }
 
             // Ошибка сервера:
-            var root = JObject.Parse(response.Content);
+            JObject root;
+            try
+            {
+                root = JObject.Parse(response.Content);
+            }
+            catch (Newtonsoft.Json.JsonReaderException)
+            {
+                // A body that is not JSON, such as a gateway's HTML page, is an error too.
+                exception = new BoxException(string.Format(LocalStrings.BoxErrorMessage1, response.StatusCode));
+                return true;
+            }
             if (root.GetPropertyValue("type", string.Empty) == "error")
             {
                 // A missing or non-numeric status becomes 0.
