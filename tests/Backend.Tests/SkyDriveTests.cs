@@ -150,6 +150,36 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void AReplacedConfigurationIsShownAndEditedInTheSettingsView()
+        {
+            using (var form = new Form())
+            {
+                var control = new SkyDriveConfigurationControl { Configuration = SignedIn("First"), Dock = DockStyle.Fill };
+                form.Controls.Add(control);
+                form.Show();
+                var second = SignedIn("Second");
+
+                control.Configuration = second;
+
+                var pathBox = control.Controls.Find("pathTextBox", true)[0];
+                Until(() => pathBox.Text == "Second");
+                pathBox.Text = "Edited";
+                Assert.Equal("Edited", second.Path);
+            }
+        }
+
+        [Fact]
+        public void FoldersCreatedWithoutAParentGoIntoTheRoot()
+        {
+            var destination = Created(SignedIn(string.Empty));
+            var explorer = new SkyDriveExplorer(((SkyDriveDestinationConnection)destination.Connection).Provider);
+
+            explorer.CreateFolder(null, new[] { "Rooted", "Inner" });
+
+            Assert.True(Directory.Exists(_live.Stored("Rooted/Inner")));
+        }
+
+        [Fact]
         public void WorkerUploadsOverwritesAndVerifiesThenSearchDeleteAndCleanup()
         {
             var configuration = SignedIn("Backups/Daily");

@@ -181,9 +181,9 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
 			// Matches both "folder" and "album" types, unlike the path lookup, which accepts only
 			// "folder".
 			Logger.Debug("RequestFolder. Getting folder information... Parent: \"{0}\"; Name: \"{1}\".", parent != null ? parent.Name : string.Empty, name);
-			// RequestSubItem reads parent.Id and parent.Count, so a null parent fails there even
-			// though the log line allows for it.
-			SkyDriveFileSystemItem folderInfo = RequestSubItem(parent, new[] { "folder", "album" }, name);
+			// RequestSubItem reads parent.Id and parent.Count, so a null parent is looked up as the
+			// root folder first.
+			SkyDriveFileSystemItem folderInfo = RequestSubItem(parent ?? RequestRootFolder(), new[] { "folder", "album" }, name);
 			if (folderInfo != null)
 			{
 				AuthInfo authInfo = Provider.GetAuthInfo();

@@ -105,6 +105,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Controls
             if (info.IsAuthorized())
             {
                 ConfigurationControl = SettingsControl;
+                SettingsControl.Destination = destination;
                 SettingsControl.UpdateViewAsync();
             }
             else
@@ -207,7 +208,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Controls
         private SettingsControl _settingsControl;
 
         /// <summary>
-        /// Created once, and Destination is assigned to it only at creation.
+        /// Created once; InitializeDestinationView hands it each new Destination.
         /// </summary>
         protected SettingsControl SettingsControl
         {
