@@ -162,6 +162,13 @@ namespace Net.Tortevik.Destination.AzureStorage
 					AssertConsistency(
 						Regex.IsMatch(containerName, "^[a-z0-9]+(-[a-z0-9]+)*$"), NameRuleContainerNameMessage);
 				}
+				else
+				{
+					// Messages of an earlier, non-empty name go.
+					RemoveMessage(LengthContainerNameMessage);
+					RemoveMessage(LetterCaseContainerNameMessage);
+					RemoveMessage(NameRuleContainerNameMessage);
+				}
 			}
 		}
 
