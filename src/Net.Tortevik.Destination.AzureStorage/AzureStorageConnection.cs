@@ -64,8 +64,7 @@ namespace Net.Tortevik.Destination.AzureStorage
 			var storageAccount = String.IsNullOrEmpty(blobEndpoint)
 				? new CloudStorageAccount(storageCredentials, configuration.UseHttps)
 				: new CloudStorageAccount(storageCredentials, new Uri(blobEndpoint), null, null, null);
-			var blobClient = storageAccount.CreateCloudBlobClient();
-			return blobClient;
+			return storageAccount.CreateCloudBlobClient();
 		}
 	}
 }

@@ -20,9 +20,9 @@ namespace Net.Tortevik.Destination.AzureStorage
 			InitializeInstance(this);
 		}
 
-		private static void InitializeInstance(AzureStorageDestination value)
+		private static void InitializeInstance(AzureStorageDestination destination)
 		{
-			value.Name = "Azure Storage";
+			destination.Name = "Azure Storage";
 		}
 
 		[XmlIgnore]

@@ -77,7 +77,7 @@ namespace Backend.Tests
     }
 
     /// <summary>
-    /// Part 002: the Azure Storage destination against Azurite.
+    /// The Azure Storage destination against Azurite.
     /// </summary>
     public class AzureStorageTests : IClassFixture<AzuriteFixture>
     {
