@@ -1,5 +1,5 @@
 // Stands in for the Live Connect REST API (apis.live.net/v5.0) and the Live sign-in endpoints
-// (login.live.com oauth20_authorize.srf / oauth20_token.srf), for the SkyDrive destination (part 008).
+// (login.live.com oauth20_authorize.srf / oauth20_token.srf), for the SkyDrive destination.
 // Serves only the calls Net.Tortevik.Destination.SkyDrive.Business makes, on 127.0.0.1.
 // Folders and files are stored for real under the data folder; ids name their path.
 using System;
