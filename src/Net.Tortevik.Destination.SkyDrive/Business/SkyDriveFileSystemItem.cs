@@ -39,8 +39,8 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
 			CreatedAt = createdAtToken != null ? createdAtToken.Value<DateTime?>() : null;
 			JToken updatedAtToken = data.SelectToken("updated_time");
 			UpdatedAt = updatedAtToken != null ? updatedAtToken.Value<DateTime?>() : null;
-			JToken parentIdTpken = data.SelectToken("parent_id");
-			ParentId = parentIdTpken != null ? parentIdTpken.Value<string>() : string.Empty;
+			JToken parentIdToken = data.SelectToken("parent_id");
+			ParentId = parentIdToken != null ? parentIdToken.Value<string>() : string.Empty;
 			JToken sizeToken = data.SelectToken("size");
 			Size = sizeToken != null ? sizeToken.Value<long?>() : null;
 		}
