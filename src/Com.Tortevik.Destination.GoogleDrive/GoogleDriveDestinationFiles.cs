@@ -495,7 +495,6 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 				} }
 			};
 			GData::MediaFileSource sourceMedia = new GData::MediaFileSource(localFile.FullName, BackupFileMimeType);
-			var ses = Destination.Connection;
 			FilesResource.InsertMediaUpload insertRequest;
 			// The stream is disposed once Upload returns or throws; ResponseBody is read after
 			// that.
@@ -575,7 +574,6 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 			File fileToDelete = this.GdGetFileByPath(startFolder, path);
 			// A missing file is not an error; nothing is deleted.
 			if(fileToDelete != null) {
-				var ses = Destination.Connection;
 				String result = GetDriveService().Files.Delete(fileToDelete.Id).Fetch();
 				if(configuration.TraceLog) {
 					Destination.Logger.LogDebug(String.Format("{0} \t{1}", Destination.Name, result));
