@@ -514,7 +514,7 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 				} else {
 					// With no configured multiplier, the default is stored instead: 16777216 /
 					// 262144 = 64. This gives the retry loop a value to shrink.
-					chunkSizeMultiplier = (Int32) (insertRequest.ChunkSize / OneChunkSize);
+					chunkSizeMultiplier = insertRequest.ChunkSize / OneChunkSize;
 				}
 				log.Trace("{0}. ChunkSize: \"{1}\"; FileSize: \"{2}\"",
 					"GdUploadFile", insertRequest.ChunkSize, localFile.Length);
@@ -525,8 +525,7 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 						// MB of 200 MB logs 1%.
 						Int32 percent = (Int32) (((Double) p.BytesSent / sourceMedia.ContentLength) * 100);
 						if(percent != postedPercent) {
-							String str = String.Format("{0} \tPosted {1}% ({2} bytes)", Destination.Name, percent, p.BytesSent);
-							Destination.Logger.LogDebug(str);
+							Destination.Logger.LogDebug(String.Format("{0} \tPosted {1}% ({2} bytes)", Destination.Name, percent, p.BytesSent));
 							postedPercent = percent;
 						}
 					};
