@@ -154,7 +154,7 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 					if(issueTime != null && ex.Message.Contains("Invalid Credentials")) {
 						// Whole megabytes sent before the failure. For example, 734003200 bytes
 						// gives 700, and the suggestion then shows 700 and 525 (700 × 0.75).
-						Int64 size = BytesSent / 0x100000;
+						Int64 size = BytesSent / GoogleDriveConfigurationInfo.Mb;
 						if(size > 0) {
 							String suggestion = String.Format(Resources.LocalStrings.SplitArchivesSuggestion, size, (Int32) (size * 0.75));
 							Destination.Logger.LogWarning(suggestion);
