@@ -690,8 +690,8 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 				// The folder id and path are kept across runs. The id is reused only while the
 				// stored path equals the configured path, so changing Path resolves the folder
 				// again and overwrites both values.
-				String rootFolderId = info.LoadExternalCommonData(ExtParamBackupFolderId, String.Empty);
-				if(String.IsNullOrEmpty(rootFolderId)) {
+				String backupFolderId = info.LoadExternalCommonData(ExtParamBackupFolderId, String.Empty);
+				if(String.IsNullOrEmpty(backupFolderId)) {
 					if(configuration.TraceLog) {
 						Destination.Logger.LogDebug(String.Format("{0} \tRoot id is empty. Get and save it", Destination.Name));
 					}
@@ -703,7 +703,7 @@ namespace Com.Tortevik.Destination.GoogleDrive {
 					this.BackupFolder = backup;
 				} else {
 					var folderPath = info.LoadExternalCommonData(ExtParamBackupFolderPath, String.Empty);
-					var backup = folderPath == configuration.Path ? this.GdGetFolderById(rootFolderId) : null;
+					var backup = folderPath == configuration.Path ? this.GdGetFolderById(backupFolderId) : null;
 					// A stored folder that was deleted, trashed or is no longer a folder is found
 					// or created again from the path.
 					if(backup == null) {
