@@ -339,7 +339,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
       if (configuration != null)
       {
         var numeric = sender as NumericUpDown;
-        var val = (long)Math.Round(numeric.Value, numeric.DecimalPlaces) * (long)GoogleDriveConfigurationInfo.Mb;
+        var val = (long)Math.Round(numeric.Value, numeric.DecimalPlaces) * GoogleDriveConfigurationInfo.Mb;
         configuration.MaxFileSize = val <= 0 ? (long?)null : val;
       }
     }
