@@ -118,14 +118,14 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
     private void SetDestination(IBackupDestination destination)
     {
-      var d = destination as GoogleDriveDestination;
+      var gDestination = destination as GoogleDriveDestination;
 
-      InitializeDestinationView(d);
+      InitializeDestinationView(gDestination);
 
       var connection = destination.Connection as GoogleDriveDestinationConnection;
       connection.OnInitializeAuthorization += OnInitializeAuthorizationUi;
 
-      var configuration = d.Configuration as GoogleDriveDestinationConfiguration;
+      var configuration = gDestination.Configuration as GoogleDriveDestinationConfiguration;
       configuration.InitializeAuthorization += OnInitializeAuthorization;
 
       destination.Consistency.CheckConsistencyAsync();

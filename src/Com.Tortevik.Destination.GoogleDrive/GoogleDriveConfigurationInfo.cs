@@ -29,10 +29,10 @@ namespace Com.Tortevik.Destination.GoogleDrive
 
     protected override void SetConfiguration(IDestinationConfiguration configuration)
     {
-      var c = configuration as GoogleDriveDestinationConfiguration;
-      c.PropertyChanged += OnConfigurationPropertyChanged;
-      c.InitializeAuthorization += OnInitializeAuthorization;
-      IsSet = EvaluateIsSet(c);
+      var gConfiguration = configuration as GoogleDriveDestinationConfiguration;
+      gConfiguration.PropertyChanged += OnConfigurationPropertyChanged;
+      gConfiguration.InitializeAuthorization += OnInitializeAuthorization;
+      IsSet = EvaluateIsSet(gConfiguration);
     }
 
     protected override void DropConfiguration(IDestinationConfiguration configuration)
