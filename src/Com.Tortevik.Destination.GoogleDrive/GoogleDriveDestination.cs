@@ -122,8 +122,8 @@ namespace Com.Tortevik.Destination.GoogleDrive
 		private void UpdateTextAsync()
 		{
 			IsBusy = true;
-			var thread = new BackgroundWorker {WorkerSupportsCancellation = true};
-			thread.DoWork += (sender, args) =>
+			var worker = new BackgroundWorker {WorkerSupportsCancellation = true};
+			worker.DoWork += (sender, args) =>
 			{
 				try
 				{
@@ -137,7 +137,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 					args.Result = exception;
 				}
 			};
-			thread.RunWorkerCompleted += (sender, args) =>
+			worker.RunWorkerCompleted += (sender, args) =>
 			{
 				var exception = args.Result as Exception;
 				if (exception != null)
@@ -154,7 +154,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 				IsBusy = false;
 			};
 			Text = Resources.LocalStrings.ConnectProgressMessage;
-			thread.RunWorkerAsync();
+			worker.RunWorkerAsync();
 		}
 
 		public override string Name { get; protected set; }
