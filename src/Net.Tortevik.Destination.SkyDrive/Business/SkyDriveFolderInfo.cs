@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NLog;
 using RestSharp;
-using FileInfo = Net.Tortevik.Destination.SkyDrive.Business.SkyDriveFileSystemItem;
 
 // http://msdn.microsoft.com/en-us/library/live/hh243648.aspx#skyfiles
 namespace Net.Tortevik.Destination.SkyDrive.Business
@@ -11,7 +10,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
 	/// <summary>
 	/// http://msdn.microsoft.com/en-us/library/live/hh243648.aspx#folder
 	/// </summary>
-	public class SkyDriveFolderInfo : FileInfo
+	public class SkyDriveFolderInfo : SkyDriveFileSystemItem
 	{
 		public SkyDriveFolderInfo()
 		{
@@ -98,7 +97,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
 		/// <summary>
 		/// http://msdn.microsoft.com/en-us/library/dn630648.aspx
 		/// </summary>
-		internal static SkyDriveItems<FileInfo> RequestFolderItems(RestClient client, AuthInfo authInfo, string parentId, int limit = 128, int offset = 0)
+		internal static SkyDriveItems<SkyDriveFileSystemItem> RequestFolderItems(RestClient client, AuthInfo authInfo, string parentId, int limit = 128, int offset = 0)
 		{
 			// limit and offset select the page of the listing; callers advance offset by limit
 			// until it reaches the folder count.
@@ -117,7 +116,7 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
 
 			// Every entry is parsed as a generic file system item, whatever its type, so
 			// folder-only fields such as Count are not available here.
-			return new SkyDriveItems<FileInfo>(response.Content, token => new FileInfo(token));
+			return new SkyDriveItems<SkyDriveFileSystemItem>(response.Content, token => new SkyDriveFileSystemItem(token));
 		}
 		#endregion
 
