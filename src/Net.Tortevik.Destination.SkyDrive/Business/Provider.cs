@@ -89,9 +89,9 @@ namespace Net.Tortevik.Destination.SkyDrive.Business
         /// </summary>
         internal static string GetUserAgent()
         {
-            var ra = typeof(IRestClient).Assembly;
+            var restSharpAssembly = typeof(IRestClient).Assembly;
             return string.Format("{0}/{1}",
-                    ra.GetName().Name, ra.GetName().Version) +
+                    restSharpAssembly.GetName().Name, restSharpAssembly.GetName().Version) +
                     string.Format(" ({0};",
                       Environment.OSVersion.ToString().Replace("Microsoft", string.Empty).Trim()) +
                     string.Format(" NET CLR {0})", Environment.Version);
