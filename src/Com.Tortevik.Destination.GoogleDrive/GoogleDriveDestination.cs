@@ -148,8 +148,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 				else
 				{
 					ErrorText = string.Empty;
-					var text = args.Result as string;
-					Text = text;
+					Text = args.Result as string;
 				}
 				IsBusy = false;
 			};

@@ -255,7 +255,7 @@ namespace Com.Tortevik.Destination.GoogleDrive
 					string.Empty);
 				var driveScope = DriveService.Scopes.Drive.GetStringValue();
 				var oauth2Scope = Oauth2Service.Scopes.UserinfoProfile.GetStringValue();
-				var authState = new AuthorizationState(new[] {driveScope, oauth2Scope})
+				state = new AuthorizationState(new[] {driveScope, oauth2Scope})
 				{
 					AccessToken = accessToken,
 					RefreshToken = refreshToken,
@@ -265,7 +265,6 @@ namespace Com.Tortevik.Destination.GoogleDrive
 					AccessTokenIssueDateUtc = !string.IsNullOrEmpty(issue) ? 
 						(DateTime?) DateTime.Parse(issue) : null
 				};
-				state = authState;
 				AuthorizationState = state;
 			}
 			catch (Exception exception)
