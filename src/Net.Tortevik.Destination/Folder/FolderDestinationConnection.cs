@@ -36,7 +36,7 @@ namespace Net.Tortevik.Destination.Folder
                     }
                     catch (Exception exception)
                     {
-                        throw new DestinationException(2001, LocalStrings.DestinationConnectionExceptionMessage, exception);
+                        throw new DestinationException(MessageCodes.InitializationError, LocalStrings.DestinationConnectionExceptionMessage, exception);
                     }
                 }
             }
@@ -57,7 +57,7 @@ namespace Net.Tortevik.Destination.Folder
                     }
                     catch (Exception exception)
                     {
-                        throw new DestinationException(2002, LocalStrings.FolderDestinationExceptionMessage, exception);
+                        throw new DestinationException(MessageCodes.FinalizationError, LocalStrings.FolderDestinationExceptionMessage, exception);
                     }
                 }
                 finally

@@ -125,7 +125,7 @@ namespace Net.Tortevik.Destination.Folder
             }
             catch (Exception e)
             {
-                throw new DestinationException(2003, LocalStrings.DestinationErrorMessage, e);
+                throw new DestinationException(MessageCodes.CopyFileError, LocalStrings.DestinationErrorMessage, e);
             }
         }
 

@@ -62,7 +62,7 @@ namespace Net.Tortevik.Destination.Folder
                 }
                 catch (Exception exception)
                 {
-                    throw new DestinationException(2000, LocalStrings.FolderDestinationExceptionMessage, exception);
+                    throw new DestinationException(MessageCodes.TestError, LocalStrings.FolderDestinationExceptionMessage, exception);
                 }
                 finally
                 {
