@@ -92,11 +92,11 @@ namespace Net.Tortevik.Destination.FTP
             }
             catch (Dart.PowerTCP.Ftp.ProtocolException pe)
             {
-                throw new DestinationException(3001, LocalStrings.FtpDestinationExceptionMessage, pe, !pe.Message.Contains("Response: 550"));
+                throw new DestinationException(MessageCodes.InitializationError, LocalStrings.FtpDestinationExceptionMessage, pe, !pe.Message.Contains("Response: 550"));
             }
             catch (Exception e)
             {
-                throw new DestinationException(3001, LocalStrings.FtpDestinationExceptionMessage, e, true);
+                throw new DestinationException(MessageCodes.InitializationError, LocalStrings.FtpDestinationExceptionMessage, e, true);
             }
         }
 
@@ -108,7 +108,7 @@ namespace Net.Tortevik.Destination.FTP
             }
             catch (Exception e)
             {
-                throw new DestinationException(3001, LocalStrings.FtpDestinationExceptionMessage, e, true);
+                throw new DestinationException(MessageCodes.InitializationError, LocalStrings.FtpDestinationExceptionMessage, e, true);
             }
         }
 
@@ -124,7 +124,7 @@ namespace Net.Tortevik.Destination.FTP
                 catch (Exception e)
                 {
                     var logger = this.Destination.Logger;
-                    logger.LogWarning(new DestinationException(3002, LocalStrings.FtpDestinationExceptionMessage, e));
+                    logger.LogWarning(new DestinationException(MessageCodes.FinalizationError, LocalStrings.FtpDestinationExceptionMessage, e));
                 }
                 finally
                 {

@@ -45,12 +45,10 @@ namespace Net.Tortevik.Destination.FTP
             }
             catch (Exception exception)
             {
-                var unknownError = new DestinationException(
-                    3000,
+                throw new DestinationException(
+                    MessageCodes.TestError,
                     LocalStrings.FtpDestinationExceptionMessage,
                     exception);
-
-                throw unknownError;
             }
             finally
             {
