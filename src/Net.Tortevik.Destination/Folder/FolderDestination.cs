@@ -42,8 +42,7 @@ namespace Net.Tortevik.Destination.Folder
 			FolderDestinationConfiguration config = Configuration as FolderDestinationConfiguration;
 			// A null or non-folder configuration yields an empty string. An unset configuration
 			// yields the "path not set" text. Otherwise the result is the path.
-			string text = config != null ? config.ConfigurationInfo.IsSet ? config.Path : LocalStrings.PathNotSetText : string.Empty;
-			return text;
+			return config != null ? config.ConfigurationInfo.IsSet ? config.Path : LocalStrings.PathNotSetText : string.Empty;
 		}
 		
 		public override string Name { get; protected set; }
@@ -54,26 +53,22 @@ namespace Net.Tortevik.Destination.Folder
 
 		protected override IDestinationConnection CreateConnection()
 		{
-			FolderDestinationConnection connection = new FolderDestinationConnection(this);
-			return connection;
+			return new FolderDestinationConnection(this);
 		}
 
 		protected override IDestinationConsistency CreateConsistency()
 		{
-			FolderDestinationConsistency consistency = new FolderDestinationConsistency(this);
-			return consistency;
+			return new FolderDestinationConsistency(this);
 		}
 
 		protected override IDestinationFiles CreateDestinationFiles()
 		{
-			FolderDestinationFiles files = new FolderDestinationFiles(this);
-			return files;
+			return new FolderDestinationFiles(this);
 		}
 
 		protected override IDestinationTest CreateTest()
 		{
-			FolderDestinationTest test = new FolderDestinationTest(this);
-			return test;
+			return new FolderDestinationTest(this);
 		}
 		
 		protected override void OnConfigurationChanging(IDestinationConfiguration configuration)

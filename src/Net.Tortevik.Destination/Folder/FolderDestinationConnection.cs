@@ -73,8 +73,7 @@ namespace Net.Tortevik.Destination.Folder
         /// </summary>
         private FolderDestinationConfiguration GetConfiguration()
         {
-            FolderDestinationConfiguration configuration = Destination.Configuration as FolderDestinationConfiguration;
-            return configuration;
+            return Destination.Configuration as FolderDestinationConfiguration;
         }
     }
 }

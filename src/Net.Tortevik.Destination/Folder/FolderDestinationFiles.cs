@@ -90,9 +90,7 @@ namespace Net.Tortevik.Destination.Folder
             var remoteFi = new FileInfo(combinedPath);
 
             // Compares full paths ignoring case, as Windows file names are compared.
-            var result = fileInfo.FullName.Equals(remoteFi.FullName, StringComparison.InvariantCultureIgnoreCase);
-
-            return result;
+            return fileInfo.FullName.Equals(remoteFi.FullName, StringComparison.InvariantCultureIgnoreCase);
         }
 
         protected override void DoUploadFile(FileInfo localFile, String remotePath)
@@ -190,7 +188,7 @@ namespace Net.Tortevik.Destination.Folder
 
         private IRemoteFileInfo ConvertFile(FileInfo fileInfo)
         {
-            var result = new DefaultRemoteFileInfo
+            return new DefaultRemoteFileInfo
             {
                 Path = fileInfo.DirectoryName,
                 Name = fileInfo.Name,
@@ -201,7 +199,6 @@ namespace Net.Tortevik.Destination.Folder
                     UpdatedDateTime = fileInfo.LastWriteTime
                 }
             };
-            return result;
         }
 
         protected override Boolean DoVerifyFile(FileInfo localFile, String remotePath, out String message)
@@ -248,8 +245,7 @@ namespace Net.Tortevik.Destination.Folder
             // Throws NullReferenceException if the configuration is not a
             // FolderDestinationConfiguration; callers catch it and wrap it.
             var thisConfiguration = this.Destination.Configuration as FolderDestinationConfiguration;
-            var dirName = thisConfiguration.Path;
-            return dirName;
+            return thisConfiguration.Path;
         }
         #endregion
     }
