@@ -81,26 +81,22 @@ namespace Net.Tortevik.Destination.FTP
 
 		protected override IDestinationConnection CreateConnection()
 		{
-			FtpDestinationConnection connection = new FtpDestinationConnection(this);
-			return connection;
+			return new FtpDestinationConnection(this);
 		}
 
 		protected override IDestinationConsistency CreateConsistency()
 		{
-			FtpDestinationConsistency consistency = new FtpDestinationConsistency(this);
-			return consistency;
+			return new FtpDestinationConsistency(this);
 		}
 
 		protected override IDestinationFiles CreateDestinationFiles()
 		{
-			FtpDestinationFiles files = new FtpDestinationFiles(this);
-			return files;
+			return new FtpDestinationFiles(this);
 		}
 		
 		protected override IDestinationTest CreateTest()
 		{
-			FtpDestinationTest test = new FtpDestinationTest(this);
-			return test;
+			return new FtpDestinationTest(this);
 		}
 
 		/// <summary>

@@ -54,29 +54,25 @@ namespace Net.Tortevik.Destination.FTP
 
         protected override IConfigurationInfo<IDestinationConfiguration> DoCreateConfigurationInfo()
         {
-            FtpConfigurationInfo info = new FtpConfigurationInfo(this);
-            return info;
+            return new FtpConfigurationInfo(this);
         }
 
         protected override IBackupDestination DoCreateDestination()
         {
-            FtpDestination destination = new FtpDestination()
+            return new FtpDestination()
             {
                 Configuration = this
             };
-            return destination;
         }
 
         protected override Control CreateConfigurationControl()
         {
-            FtpConfigurationControl control = new FtpConfigurationControl();
-            return control;
+            return new FtpConfigurationControl();
         }
 
         protected override DestinationConfigurationBase CreateClone()
         {
-            FtpDestinationConfiguration configuration = new FtpDestinationConfiguration(this.DestinationId);
-            return configuration;
+            return new FtpDestinationConfiguration(this.DestinationId);
         }
 
         public override void CopyTo(IDestinationConfiguration configuration)

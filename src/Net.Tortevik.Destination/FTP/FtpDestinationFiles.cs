@@ -264,8 +264,7 @@ namespace Net.Tortevik.Destination.FTP
         private string GetSftpPath(string path)
         {
             string folder = Configuration.Path;
-            string sftpPath = CombinePaths(String.IsNullOrEmpty(folder) ? "." : folder, path);
-            return sftpPath;
+            return CombinePaths(String.IsNullOrEmpty(folder) ? "." : folder, path);
         }
 
         /// <summary>
@@ -345,7 +344,7 @@ namespace Net.Tortevik.Destination.FTP
 
         private static IRemoteFileInfo CreateFileInfo(string path, string name, bool isDirectory, DateTime updated)
         {
-            var result = new DefaultRemoteFileInfo
+            return new DefaultRemoteFileInfo
             {
                 Path = path,
                 Name = name,
@@ -355,7 +354,6 @@ namespace Net.Tortevik.Destination.FTP
                     UpdatedDateTime = updated == DateTime.MinValue ? (DateTime?)null : updated
                 }
             };
-            return result;
         }
 
         /// <summary>
