@@ -171,7 +171,7 @@ namespace Net.Tortevik.Destination.Core
             // code 1003 without a new upload attempt.
             if (!VerifyFile(localFile, remotePath, out message))
             {
-                throw new DestinationException(1003, message);
+                throw new DestinationException(MessageCodes.FileVerificationException, message);
             }
 
             logger.LogInfo(Resources.Strings.RemoteFileSizeVerified);
@@ -661,7 +661,7 @@ namespace Net.Tortevik.Destination.Core
                 // 1024.
                 String message = String.Format(Resources.Strings.FileLengthLimitAPIMessage, destinationName, maxFileSize.Value / 1024, localFile.Length / 1024);
 
-                exception = new DestinationException(1004, message);
+                exception = new DestinationException(MessageCodes.FilePartialsError, message);
             }
 
             return exception == null;

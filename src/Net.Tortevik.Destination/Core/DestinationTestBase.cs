@@ -131,7 +131,7 @@ namespace Net.Tortevik.Destination.Core
                         // check for exception; any other exception from DoTest is wrapped as the
                         // worker does, and Result, which would rethrow it, is not read then
                         DestinationException exception = args.Error != null
-                            ? new DestinationException(1002, "Destination exception", args.Error)
+                            ? new DestinationException(MessageCodes.GeneralDestinationError, "Destination exception", args.Error)
                             : args.Result as DestinationException;
                         if (exception != null)
                         {
@@ -184,7 +184,7 @@ namespace Net.Tortevik.Destination.Core
             {
                 // Only the first message is reported, and warnings block the test just like
                 // errors.
-                throw new DestinationException(1000, firstMessage.Text);
+                throw new DestinationException(MessageCodes.GeneralConsistencyError, firstMessage.Text);
             }
         }
 

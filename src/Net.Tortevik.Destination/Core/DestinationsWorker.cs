@@ -227,7 +227,7 @@ namespace Net.Tortevik.Destination.Core
                     // as the upload errors are.
                     if (args.Error != null)
                     {
-                        RaiseDestinationException(new DestinationExceptionEventArgs(new DestinationException(1002, "Destination exception", args.Error)));
+                        RaiseDestinationException(new DestinationExceptionEventArgs(new DestinationException(MessageCodes.GeneralDestinationError, "Destination exception", args.Error)));
                     }
                     var backgroundWorker = sender as BackgroundWorker;
                     if (backgroundWorker != null)
@@ -381,7 +381,7 @@ namespace Net.Tortevik.Destination.Core
                 // empty message still proceeds to upload.
                 if (checkResult == false && string.IsNullOrEmpty(message) == false)
                 {
-                    var exception = new DestinationException(1001, message);
+                    var exception = new DestinationException(MessageCodes.DestinationVerificationException, message);
                     exceptionAction(exception);
                     continue;
                 }
@@ -428,7 +428,7 @@ namespace Net.Tortevik.Destination.Core
                     // Any non-destination failure is wrapped with code 1002 so exceptionAction
                     // always receives a DestinationException, while the result item keeps the
                     // original exception.
-                    var exception = new DestinationException(1002, "Destination exception", e);
+                    var exception = new DestinationException(MessageCodes.GeneralDestinationError, "Destination exception", e);
 
                     if (resultItems != null)
                     {
