@@ -9,7 +9,7 @@ namespace Net.Tortevik.Destination.Core
         {
             // Records below Level are dropped; the comparison relies on Severity values increasing
             // with importance.
-            if ((int) record.Severity < (int) Level)
+            if (record.Severity < Level)
             {
                 return;
             }
@@ -26,7 +26,7 @@ namespace Net.Tortevik.Destination.Core
 
         public void LogDebug(string message)
         {
-            if ((int) Level > (int) Severity.Debug)
+            if (Level > Severity.Debug)
             {
                 return;
             }
@@ -41,7 +41,7 @@ namespace Net.Tortevik.Destination.Core
         
         public void LogInfo(string message)
         {
-            if ((int)Level > (int)Severity.Info)
+            if (Level > Severity.Info)
             {
                 return;
             }
@@ -56,7 +56,7 @@ namespace Net.Tortevik.Destination.Core
 
         public void LogWarning(string message)
         {
-            if ((int)Level > (int)Severity.Warning)
+            if (Level > Severity.Warning)
             {
                 return;
             }
@@ -88,7 +88,7 @@ namespace Net.Tortevik.Destination.Core
 
         public void LogError(string message)
         {
-            if ((int)Level > (int)Severity.Error)
+            if (Level > Severity.Error)
             {
                 return;
             }
