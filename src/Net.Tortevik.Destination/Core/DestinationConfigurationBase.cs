@@ -16,8 +16,8 @@ namespace Net.Tortevik.Destination.Core
 
         private void OnQueryConfiguration(object sender, QueryConfigurationEventArgs e)
         {
-            List<IDestinationConfiguration> destinations = e.Configurations;
-            if (!destinations.Any(x => x.DestinationId == this.DestinationId))
+            List<IDestinationConfiguration> configurations = e.Configurations;
+            if (!configurations.Any(x => x.DestinationId == this.DestinationId))
             {
                 e.Configurations.Add(this);
             }
@@ -142,9 +142,9 @@ namespace Net.Tortevik.Destination.Core
 
         public object Clone()
         {
-            DestinationConfigurationBase destination = CreateClone();
-            CopyTo(destination);
-            return destination;
+            DestinationConfigurationBase clone = CreateClone();
+            CopyTo(clone);
+            return clone;
         }
 
         protected abstract DestinationConfigurationBase CreateClone();

@@ -34,9 +34,9 @@ namespace Net.Tortevik.Destination.Core
 
                     ILogger logger = destination.Logger;
 
-                    var defpath = destination.Files as DestinationFilesBase;
+                    var files = destination.Files as DestinationFilesBase;
 
-                    var text = defpath != null ? defpath.GetDestinationTextToLog(destination.Text) : destination.Text;
+                    var text = files != null ? files.GetDestinationTextToLog(destination.Text) : destination.Text;
 
                     if (value)
                     {

@@ -498,10 +498,10 @@ namespace Net.Tortevik.Destination.Core
                                         }
                                         else
                                         {
-                                            ILogger worker = Logger;
-                                            if (worker != null)
+                                            ILogger outerLogger = Logger;
+                                            if (outerLogger != null)
                                             {
-                                                worker.Log(args.Record);
+                                                outerLogger.Log(args.Record);
                                             }
                                         }
                                     };
