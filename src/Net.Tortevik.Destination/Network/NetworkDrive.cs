@@ -68,18 +68,18 @@ namespace Net.Tortevik.Destination.Network
 
             // net.exe writes in the OEM code page of the system locale, so output is decoded with
             // that page to keep localized error text readable.
-            int sysOemCode = GetSystemDefaultLCID();
-            var cultureInfo = CultureInfo.GetCultureInfo(sysOemCode);
+            int systemLcid = GetSystemDefaultLCID();
+            var cultureInfo = CultureInfo.GetCultureInfo(systemLcid);
             int oemCodePage = cultureInfo.TextInfo.OEMCodePage;
 
             // Command fromat: net use x: \\fileserver\something /user:username password
-            var make = localDrive == null 
+            var drive = localDrive == null 
                 ? string.Empty
                 : (localDrive.Length > 0 && localDrive.EndsWith(":") == false
                     ? localDrive + ":"
                     : localDrive);
 
-            var username = string.IsNullOrEmpty(userName)
+            var userArgument = string.IsNullOrEmpty(userName)
                 ? string.Empty
                 : QuoteArgument(string.Format(@"/user:{0}", userName));
 
@@ -87,9 +87,9 @@ namespace Net.Tortevik.Destination.Network
             // keeps the mapping from being restored at the next logon.
             var arguments = string.Format(
                 "use {0} {1} {2} {3} /persistent:no",
-                QuoteArgument(make),
+                QuoteArgument(drive),
                 QuoteArgument(path),
-                username,
+                userArgument,
                 QuoteArgument(password));
 
             var processStartInfo = new ProcessStartInfo
@@ -217,8 +217,8 @@ namespace Net.Tortevik.Destination.Network
                 throw new ArgumentNullException("name");
             }
 
-            int sysOemCode = GetSystemDefaultLCID();
-            var cultureInfo = CultureInfo.GetCultureInfo(sysOemCode);
+            int systemLcid = GetSystemDefaultLCID();
+            var cultureInfo = CultureInfo.GetCultureInfo(systemLcid);
             int oemCodePage = cultureInfo.TextInfo.OEMCodePage;
 
             // Command fromat: net use x: /delete                        
