@@ -88,8 +88,7 @@ namespace Net.Tortevik.Destination.Core
 
         public Control GetConfigurationControl()
         {
-            Control control = CreateConfigurationControl();
-            return control;
+            return CreateConfigurationControl();
         }
 
         protected abstract Control CreateConfigurationControl();

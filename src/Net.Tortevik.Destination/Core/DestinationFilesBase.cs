@@ -83,32 +83,24 @@ namespace Net.Tortevik.Destination.Core
 
         public Boolean IsFolderExists(String path)
         {
-            Boolean isFolderExists = false;
-
             Func<Boolean> isLogicalFolderExists = () =>
                 {
                     return this.DoIsFolderExists(path);
                 };
 
-            isFolderExists = this.DoRemoteFunction<Boolean>(isLogicalFolderExists, null);
-
-            return isFolderExists;
+            return this.DoRemoteFunction<Boolean>(isLogicalFolderExists, null);
         }
 
         protected abstract Boolean DoIsFolderExists(String path);
 
         public Boolean IsFileExists(String path)
         {
-            Boolean isFileExists = false;
-
             Func<Boolean> isLogicalFileExists = () =>
             {
                 return this.DoIsFileExists(path);
             };
 
-            isFileExists = this.DoRemoteFunction<Boolean>(isLogicalFileExists, null);
-
-            return isFileExists;
+            return this.DoRemoteFunction<Boolean>(isLogicalFileExists, null);
         }
 
         protected abstract Boolean DoIsFileExists(String path);
@@ -342,9 +334,7 @@ namespace Net.Tortevik.Destination.Core
                 return this.DoSearch(path, searchPattern);
             };
 
-            IRemoteFileInfo[] result = this.DoRemoteFunction<IRemoteFileInfo[]>(search, null);
-
-            return result;
+            return this.DoRemoteFunction<IRemoteFileInfo[]>(search, null);
         }
 
         protected abstract IRemoteFileInfo[] DoSearch(String path, String searchPattern);
@@ -607,17 +597,13 @@ namespace Net.Tortevik.Destination.Core
                 // "a\b\c.zip" gives "c.zip" and "a\b\" gives an empty string.
                 var name = path.Substring(index);
 
-                var chars = !String.IsNullOrEmpty(name)
+                result = !String.IsNullOrEmpty(name)
                     ? new String(name.Where(x => !pathSeparator.Contains(x)).ToArray())
                     : String.Empty;
-
-                result = chars;
             }
             else
             {
-                var chars = new String(path.Where(x => !pathSeparator.Contains(x)).ToArray());
-
-                result = chars;
+                result = new String(path.Where(x => !pathSeparator.Contains(x)).ToArray());
             }
             if (!String.IsNullOrEmpty(result))
                 result = result.Trim(pathSeparator);

@@ -373,8 +373,7 @@ namespace Net.Tortevik.Destination.Core
             // only named here, not created.
             string fileName = string.Format("SQLBF_Test_{0}", Path.GetRandomFileName());
             string filePath = Path.Combine(Path.GetTempPath(), fileName);
-            FileInfo tempFile = new FileInfo(filePath);
-            return tempFile;
+            return new FileInfo(filePath);
         }
     }
 }

@@ -51,8 +51,7 @@ namespace Net.Tortevik.Destination.Core
         {
             // Only BackupDestinationBase instances get the inner logger; other IBackupDestination
             // types keep whatever logger they already have.
-            List<IBackupDestination> destinations = InnerDestinations;
-            destinations.Add(destination);
+            InnerDestinations.Add(destination);
 
             var baseDestination = destination as BackupDestinationBase;
             if (baseDestination != null)
@@ -69,8 +68,7 @@ namespace Net.Tortevik.Destination.Core
         /// <param name="destination">Destination.</param>
         public void RemoveDestination(IBackupDestination destination)
         {
-            List<IBackupDestination> destinations = InnerDestinations;
-            destinations.Remove(destination);
+            InnerDestinations.Remove(destination);
         }
 
         /// <summary>
@@ -78,8 +76,7 @@ namespace Net.Tortevik.Destination.Core
         /// </summary>
         public void ClearDestinations()
         {
-            List<IBackupDestination> destinations = InnerDestinations;
-            destinations.Clear();
+            InnerDestinations.Clear();
         }
 
         #region [====== Synchronous operations ======]
