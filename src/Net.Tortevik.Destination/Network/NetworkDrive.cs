@@ -127,11 +127,9 @@ namespace Net.Tortevik.Destination.Network
 
                     // Retries only on exit code 2 with error 1219 in the output, and at most five
                     // runs in total, with AttemptsPause between them.
-                    bool result = mapProc.ExitCode == 2 
+                    return mapProc.ExitCode == 2 
                         && errorLog.Contains(MultiConnectionErrorCode.ToString(CultureInfo.InvariantCulture))
                         && attempts < 5;
-                    
-                    return result;
                 });
             RunAction(
                 mountAction,
@@ -177,14 +175,12 @@ namespace Net.Tortevik.Destination.Network
                 return false;
             }
 
-            bool result = userName.Contains(@"\") || userName.Contains(@"@");
-            return result;
+            return userName.Contains(@"\") || userName.Contains(@"@");
         }
 
         private static string CombineUserName(string domain, string userName)
         {
-            string result = string.Format(@"{0}\{1}", domain, userName);
-            return result;
+            return string.Format(@"{0}\{1}", domain, userName);
         }
 
         private static string GetHostNameFromUnc(string path)
@@ -202,8 +198,7 @@ namespace Net.Tortevik.Destination.Network
             // Example: \\fileserver\share\dir splits into "", "", "fileserver", ...; the first
             // non-empty item, "fileserver", is taken as the host.
             string[] items = path.Split(new[] {'\\'});
-            string result = items.FirstOrDefault(x => string.IsNullOrEmpty(x) == false);
-            return result;
+            return items.FirstOrDefault(x => string.IsNullOrEmpty(x) == false);
         }
 
         /// <summary>

@@ -52,10 +52,9 @@ namespace Net.Tortevik.Destination.Utils
         private static string GetMessage(Exception exception)
         {
             Func<Exception, string> getter;
-            var message = MessageGetters.TryGetValue(exception.GetType(), out getter) 
+            return MessageGetters.TryGetValue(exception.GetType(), out getter) 
                 ? getter(exception) 
                 : exception.Message;
-            return message;
         }
 
         private static string GetSqlServerExceptionMessage(Exception exception)
@@ -80,19 +79,17 @@ namespace Net.Tortevik.Destination.Utils
 
         private static string GetUnauthorizedAccessMessage(Exception exception)
         {
-            string message = string.Format(
+            return string.Format(
                 "Access denied for user \"{0}\". {1}",
                 GetFullUserName(),
                 exception.Message);
-            return message;
         }
 
         private static string GetFullUserName()
         {
-            string fullUserName = string.IsNullOrEmpty(Environment.UserDomainName)
+            return string.IsNullOrEmpty(Environment.UserDomainName)
                 ? Environment.UserName
                 : string.Format(@"{0}\{1}", Environment.UserDomainName, Environment.UserName);
-            return fullUserName;
         }
 
         /// <summary>
