@@ -112,7 +112,7 @@ namespace Net.Tortevik.Destination.CommonControls.Configuration
 
         private IConfigurationControl GetConfigurationControl()
         {
-            return configurationPanel.Controls.OfType<IConfigurationControl>().Select(control => control).FirstOrDefault();
+            return configurationPanel.Controls.OfType<IConfigurationControl>().FirstOrDefault();
         }
 
         private void TestButtonClick(object sender, EventArgs e)
