@@ -9,7 +9,7 @@ namespace Net.Tortevik.Destination.Core
   public interface IBackupDestination : INotifyPropertyChanged
   {
     /// <summary>
-    /// Text and Name are two separate strings; the shown code does not say how they differ.
+    /// Text tells where the destination points, such as its path; Name names it in reports and messages.
     /// </summary>
     String Text { get; }
     String Name { get; }

@@ -6,7 +6,7 @@ namespace Net.Tortevik.Destination.Core
   public interface IConsistencyMessage
   {
     /// <summary>
-    /// Used to order messages; the code does not fix which direction comes first.
+    /// Used to order messages; the lowest comes first.
     /// </summary>
     int Priority { get; }
     string Code { get; }

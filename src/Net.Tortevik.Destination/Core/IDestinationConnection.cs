@@ -9,7 +9,7 @@ namespace Net.Tortevik.Destination.Core
   {
     IBackupDestination Destination { get; }
     /// <summary>
-    /// Settable, so connecting and disconnecting appear to be driven by assigning true or false.
+    /// Setting it to true connects and setting it to false disconnects.
     /// </summary>
     Boolean IsActive { get; set; }
     /// <summary>

@@ -160,7 +160,7 @@ namespace Net.Tortevik.Destination.Core
     Boolean IsFileExists(String path);
 
     /// <summary>
-    /// The interface does not say whether missing parent folders are created too.
+    /// Whether missing parent folders are created too depends on the destination.
     /// </summary>
     void CreateFolder(String path);
   }

@@ -14,8 +14,8 @@ namespace Net.Tortevik.Destination.Core
     Guid JobId { get; set; }
 
     /// <summary>
-    /// The Cleanup and Remove methods act on the data stored under ExternalCommonPath; the
-    /// interface does not define how the two differ.
+    /// The Cleanup and Remove methods act on the data stored under ExternalCommonPath: cleanup
+    /// removes that of destinations no configuration of the job uses, remove all of it.
     /// </summary>
     void CleanupExternalData();
     void RemoveExternalData();
