@@ -19,7 +19,7 @@ using static Backend.Tests.Dialogs;
 namespace Backend.Tests
 {
     /// <summary>
-    /// Part 001: Core and the Folder destination, on temporary folders.
+    /// Core and the Folder destination, on temporary folders.
     /// </summary>
     public class DestinationTests : IDisposable
     {
