@@ -49,7 +49,7 @@ namespace Net.Tortevik.Destination.Boxcom
 				logger.ErrorException("OpenConnection", ex);
 				// Any failure is wrapped with code 7001 so the host sees a single connection
 				// error.
-				throw new DestinationException(7001, LocalStrings.ConnectionOpeningError, ex, true);
+				throw new DestinationException(MessageCodes.InitializationError, LocalStrings.ConnectionOpeningError, ex, true);
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace Net.Tortevik.Destination.Boxcom
 			catch (Exception ex)
 			{
 				logger.ErrorException("CloseConnection", ex);
-				throw new DestinationException(7002, LocalStrings.ConnectionClosingError, ex, true);
+				throw new DestinationException(MessageCodes.FinalizationError, LocalStrings.ConnectionClosingError, ex, true);
 			}
 		}
 

@@ -76,7 +76,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                 folderInfo = Explorer.RequestFolderMini(BackupFolderInfo, nodes);
             } 
             catch (Exception ex) {
-                throw new DestinationException(7003, LocalStrings.BoxDestinationException, ex);
+                throw new DestinationException(MessageCodes.FolderExistsError, LocalStrings.BoxDestinationException, ex);
             }
             return folderInfo != null;
         }
@@ -107,7 +107,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                 itemInfo = Explorer.RequestSubItemMini(folderInfo, "file", fileName);
             }
             catch (Exception ex) {
-                throw new DestinationException(7004, LocalStrings.BoxDestinationException, ex);
+                throw new DestinationException(MessageCodes.FileExistsError, LocalStrings.BoxDestinationException, ex);
             }
             return itemInfo != null;
         }
@@ -125,7 +125,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                 }
             }
             catch (Exception ex) {
-                throw new DestinationException(7005, LocalStrings.BoxDestinationException, ex);
+                throw new DestinationException(MessageCodes.CreateFolderError, LocalStrings.BoxDestinationException, ex);
             }
         }
 
@@ -146,7 +146,7 @@ namespace Net.Tortevik.Destination.Boxcom {
             } 
             catch (Exception ex) {
                 Log.ErrorException("DoUploadFile", ex);
-                throw new DestinationException(7006, LocalStrings.BoxDestinationException, ex);
+                throw new DestinationException(MessageCodes.UploadFileError, LocalStrings.BoxDestinationException, ex);
             }
         }
 
@@ -170,7 +170,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                 }
             }
             catch (Exception ex) {
-                throw new DestinationException(7007, LocalStrings.BoxDestinationException, ex);
+                throw new DestinationException(MessageCodes.DeleteFileError, LocalStrings.BoxDestinationException, ex);
             }
         }
 
@@ -194,7 +194,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                     .ToArray();
             } 
             catch (Exception ex) {
-                throw new DestinationException(7008, LocalStrings.BoxDestinationException, ex);
+                throw new DestinationException(MessageCodes.SearchFilesError, LocalStrings.BoxDestinationException, ex);
             }
             return result;
         }
@@ -246,7 +246,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                     return false;
                 }
             } catch (Exception ex) {
-                throw new DestinationException(7009, LocalStrings.BoxDestinationException, ex);
+                throw new DestinationException(MessageCodes.VerifyFilesError, LocalStrings.BoxDestinationException, ex);
             }
             message = string.Empty;
             return true;

@@ -39,7 +39,7 @@ namespace Net.Tortevik.Destination.Boxcom {
                 throw;
             }
             catch (Exception ex) {
-                throw new DestinationException(7000, LocalStrings.BoxDestinationException, ex);
+                throw new DestinationException(MessageCodes.TestError, LocalStrings.BoxDestinationException, ex);
             }
             finally {
                 if (!isActiveState) {
