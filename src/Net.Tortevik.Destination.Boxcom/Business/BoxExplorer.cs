@@ -80,7 +80,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
         public BoxFolderInfo RequestRootFolder()
         {
             // "0" is the id used here for the root folder; only the first 100 entries are fetched.
-            return Provider.RequestFolderInfo("0", 100, 0);
+            return Provider.RequestFolderInfo(BoxFolderInfo.RootFolderId, 100, 0);
         }
 
         public BoxFolderInfo RequestFolder(string folderId)
