@@ -104,12 +104,12 @@ namespace Net.Tortevik.Destination.Boxcom.Business
             {
                 id = parentFolderInfo.Id
             };
-            var pagedItems = new
+            var body = new
             {
                 name,
                 parent
             };
-            request.AddBody(pagedItems);
+            request.AddBody(body);
             var response = restClient.Execute(request);
 
             Exception exception;
