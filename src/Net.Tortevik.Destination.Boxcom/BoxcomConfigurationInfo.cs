@@ -161,7 +161,7 @@ namespace Net.Tortevik.Destination.Boxcom
 			}
 		}
 
-		internal bool IsUserInfoDefiled
+		internal bool IsUserInfoDefined
 		{
 			get { return _userInfo != null; }
 		}

@@ -132,7 +132,7 @@ namespace Net.Tortevik.Destination.Boxcom
 			((BoxcomDestinationConfiguration)configuration).Path = Path;
 			((BoxcomDestinationConfiguration)configuration).MaxFileSize = MaxFileSize;
 			var boxcomConfigurationInfo = (BoxcomConfigurationInfo)ConfigurationInfo;
-			if (boxcomConfigurationInfo.IsUserInfoDefiled)
+			if (boxcomConfigurationInfo.IsUserInfoDefined)
 			{
 				((BoxcomConfigurationInfo)configuration.ConfigurationInfo).SetUserInfo(boxcomConfigurationInfo.GetUserInfo());
 			}
