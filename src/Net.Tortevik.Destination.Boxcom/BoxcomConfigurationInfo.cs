@@ -143,9 +143,7 @@ namespace Net.Tortevik.Destination.Boxcom
 						// The provider is pinned to the token read above; it does not refresh
 						// during this one call.
 						var provider = new Provider(() => authToken);
-						var userInfo = provider.GetUserInfo();
-
-						_userInfo = userInfo;
+						_userInfo = provider.GetUserInfo();
 					}
 				}
 			}

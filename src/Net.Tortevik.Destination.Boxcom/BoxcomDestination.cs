@@ -123,8 +123,7 @@ namespace Net.Tortevik.Destination.Boxcom
 					else
 					{
 						ErrorText = String.Empty;
-						var result = args.Result as string;
-						Text = result;
+						Text = args.Result as string;
 						TextErrorMessage.Text = String.Empty;
 						Consistency.PostRemoveConsistencyMessage(TextErrorMessage);
 					}

@@ -159,8 +159,7 @@ namespace Net.Tortevik.Destination.Boxcom.Business
 
                 var authToken = Provider.OnGetAuthToken();
                 client.Timeout = timeout;
-                var result = BoxFileInfo.UploadFile(client, authToken, folder, localFile);
-                return result;
+                return BoxFileInfo.UploadFile(client, authToken, folder, localFile);
             }
             catch (Exception exception)
             {
