@@ -9,10 +9,9 @@ namespace Net.Tortevik.Destination.Boxcom
 	public class BoxcomConfigurationInfo : ConfigurationInfoBase<BoxcomDestinationConfiguration>
 	{
 		/// <summary>
-		/// (50 &lt;&lt; 20) &lt;&lt; 1 is 50 MiB doubled, 104857600 bytes, the same figure as the
-		/// MaxFileSize attribute default.
+		/// 100 MiB, 104857600 bytes, the same figure as the MaxFileSize attribute default.
 		/// </summary>
-		public const long DefaultMaxFileSize = (50L << 20) << 1;
+		public const long DefaultMaxFileSize = 100L * Mb;
 
 		/// <summary>
 		/// A token whose expiry is less than this far off is refreshed before use, so a call does
