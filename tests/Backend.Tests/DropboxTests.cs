@@ -202,7 +202,7 @@ namespace Backend.Tests
             var configuration = Configure("Backups");
             var destination = configuration.CreateDestination();
             var e = Assert.Throws<DestinationException>(() => destination.Test.Test());
-            Assert.Equal(Net.Tortevik.Destination.Core.MessageCodes.GeneralConsistencyError, e.Code);
+            Assert.Equal(1000, e.Code);
             Assert.Equal(LocalStrings.ConsistencyUnauthorized, e.Message);
 
             configuration.Auth2Token = SignIn();
