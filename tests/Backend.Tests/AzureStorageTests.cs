@@ -180,35 +180,38 @@ namespace Backend.Tests
         [Fact]
         public void Settings_dialog_shows_and_writes_back_the_settings()
         {
-            var configuration = Configure("backups");
-            using (var form = new Form())
+            OnDialogThread(() =>
             {
-                var host = new ConfigurationControl { Dock = DockStyle.Fill, LicenseLevel = 0 };
-                form.Controls.Add(host);
-                host.Configuration = configuration;
-                form.Show();
-                var checkedOnce = false;
-                host.ConsistencyCheckComplete += (sender, e) => checkedOnce = true;
-                Until(() => checkedOnce);
-                var control = Find<AzureStorageConfigurationControl>(host);
-                var edited = (AzureStorageConfiguration)control.Configuration;
-                var boxes = FindAll<TextBox>(control);
-                Assert.Equal(new[] { AzuriteFixture.AccountName, AzuriteFixture.AccessKey, "backups", "daily" }, boxes.Take(4).Select(x => x.Text));
+                var configuration = Configure("backups");
+                using (var form = new Form())
+                {
+                    var host = new ConfigurationControl { Dock = DockStyle.Fill, LicenseLevel = 0 };
+                    form.Controls.Add(host);
+                    host.Configuration = configuration;
+                    form.Show();
+                    var checkedOnce = false;
+                    host.ConsistencyCheckComplete += (sender, e) => checkedOnce = true;
+                    Until(() => checkedOnce);
+                    var control = Find<AzureStorageConfigurationControl>(host);
+                    var edited = (AzureStorageConfiguration)control.Configuration;
+                    var boxes = FindAll<TextBox>(control);
+                    Assert.Equal(new[] { AzuriteFixture.AccountName, AzuriteFixture.AccessKey, "backups", "daily" }, boxes.Take(4).Select(x => x.Text));
 
-                // Save && Close judges the messages of the values written back.
-                boxes[2].Text = string.Empty;
-                control.UpdateConfiguration();
-                Assert.NotNull(control.Destination.Consistency.SearchMessage(AzureStorageConsistency.ConsistencyCodeEmptyContainerName));
+                    // Save && Close judges the messages of the values written back.
+                    boxes[2].Text = string.Empty;
+                    control.UpdateConfiguration();
+                    Assert.NotNull(control.Destination.Consistency.SearchMessage(AzureStorageConsistency.ConsistencyCodeEmptyContainerName));
 
-                boxes[2].Text = "other";
-                Find<CheckBox>(control).Checked = false;
-                control.UpdateConfiguration();
-                Assert.Null(control.Destination.Consistency.SearchMessage(AzureStorageConsistency.ConsistencyCodeEmptyContainerName));
-                Assert.Equal("other", edited.ContainerName);
-                Assert.False(edited.UseHttps);
-                Assert.Equal("Azure Storage: other: daily", control.Destination.Text);
-                form.Close();
-            }
+                    boxes[2].Text = "other";
+                    Find<CheckBox>(control).Checked = false;
+                    control.UpdateConfiguration();
+                    Assert.Null(control.Destination.Consistency.SearchMessage(AzureStorageConsistency.ConsistencyCodeEmptyContainerName));
+                    Assert.Equal("other", edited.ContainerName);
+                    Assert.False(edited.UseHttps);
+                    Assert.Equal("Azure Storage: other: daily", control.Destination.Text);
+                    form.Close();
+                }
+            });
         }
 
         [Theory]

@@ -116,34 +116,37 @@ namespace Backend.Tests
         [Fact]
         public void SignInFromTheSettingsViewSavesTheTokenAndShowsTheAccount()
         {
-            var configuration = NewConfiguration("Backups");
-            using (var form = new Form())
+            OnDialogThread(() =>
             {
-                var control = new BoxcomConfigurationControl { Configuration = configuration, Dock = DockStyle.Fill };
-                form.Controls.Add(control);
-                form.Show();
-                var edited = (BoxcomDestinationConfiguration)control.Configuration;
-                var code = _box.GetCode();
-                // The prompt is modal: a timer on this thread pastes the code into it and confirms.
-                var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (sender, e) =>
+                var configuration = NewConfiguration("Backups");
+                using (var form = new Form())
                 {
-                    var prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Name == "BoxAuthorizationForm");
-                    if (prompt == null) return;
-                    timer.Stop();
-                    prompt.Controls.Find("codeTextBox", true)[0].Text = code;
-                    ((Button)prompt.Controls.Find("okButton", true)[0]).PerformClick();
-                };
-                timer.Start();
-                var link = (LinkLabel)control.Controls.Find("authorizationLinkLabel", true)[0];
-                typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+                    var control = new BoxcomConfigurationControl { Configuration = configuration, Dock = DockStyle.Fill };
+                    form.Controls.Add(control);
+                    form.Show();
+                    var edited = (BoxcomDestinationConfiguration)control.Configuration;
+                    var code = _box.GetCode();
+                    // The prompt is modal: a timer on this thread pastes the code into it and confirms.
+                    var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                    timer.Tick += (sender, e) =>
+                    {
+                        var prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Name == "BoxAuthorizationForm");
+                        if (prompt == null) return;
+                        timer.Stop();
+                        prompt.Controls.Find("codeTextBox", true)[0].Text = code;
+                        ((Button)prompt.Controls.Find("okButton", true)[0]).PerformClick();
+                    };
+                    timer.Start();
+                    var link = (LinkLabel)control.Controls.Find("authorizationLinkLabel", true)[0];
+                    typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
 
-                var userLabel = control.Controls.Find("userLabel", true)[0];
-                Until(() => userLabel.Text == "Stand-in User");
-                Assert.True(((BoxcomConfigurationInfo)edited.ConfigurationInfo).IsAuthorized());
-                Assert.NotNull(edited.GetAuthToken());
-            }
+                    var userLabel = control.Controls.Find("userLabel", true)[0];
+                    Until(() => userLabel.Text == "Stand-in User");
+                    Assert.True(((BoxcomConfigurationInfo)edited.ConfigurationInfo).IsAuthorized());
+                    Assert.NotNull(edited.GetAuthToken());
+                }
+            });
         }
 
         [Fact]

@@ -135,32 +135,35 @@ namespace Backend.Tests
         [Fact]
         public void Settings_dialog_edits_a_clone_and_confirms_or_cancels()
         {
-            var configuration = Configure(new FolderDestinationConfiguration(), string.Empty);
-            using (var form = new Form())
+            OnDialogThread(() =>
             {
-                var control = new ConfigurationControl { Dock = DockStyle.Fill };
-                var shown = new List<IConsistencyMessage>();
-                control.ConsistencyChanged += (sender, e) => shown.Add(e.AddedMessage);
-                form.Controls.Add(control);
-                control.Configuration = configuration;
-                form.Show();
-                Until(() => shown.Count > 0);
-                Assert.Equal(LocalStrings.ConsistencyFolderNotSpecified, shown.Single().Text);
-                var view = FindAll<FolderConfigurationControl>(control).Single();
+                var configuration = Configure(new FolderDestinationConfiguration(), string.Empty);
+                using (var form = new Form())
+                {
+                    var control = new ConfigurationControl { Dock = DockStyle.Fill };
+                    var shown = new List<IConsistencyMessage>();
+                    control.ConsistencyChanged += (sender, e) => shown.Add(e.AddedMessage);
+                    form.Controls.Add(control);
+                    control.Configuration = configuration;
+                    form.Show();
+                    Until(() => shown.Count > 0);
+                    Assert.Equal(LocalStrings.ConsistencyFolderNotSpecified, shown.Single().Text);
+                    var view = FindAll<FolderConfigurationControl>(control).Single();
 
-                var cancelled = false;
-                control.CancelConfiguration += (sender, e) => cancelled = true;
-                control.cancelButton.PerformClick();
-                Assert.True(cancelled);
+                    var cancelled = false;
+                    control.CancelConfiguration += (sender, e) => cancelled = true;
+                    control.cancelButton.PerformClick();
+                    Assert.True(cancelled);
 
-                FindAll<TextBox>(view).First().Text = _target;
-                var confirmed = false;
-                control.ConfirmConfiguration += (sender, e) => confirmed = true;
-                control.okButton.PerformClick();
-                Assert.True(confirmed);
-                Assert.Equal(_target, ((FolderDestinationConfiguration)control.Configuration).Path);
-                Assert.Equal(string.Empty, configuration.Path);
-            }
+                    FindAll<TextBox>(view).First().Text = _target;
+                    var confirmed = false;
+                    control.ConfirmConfiguration += (sender, e) => confirmed = true;
+                    control.okButton.PerformClick();
+                    Assert.True(confirmed);
+                    Assert.Equal(_target, ((FolderDestinationConfiguration)control.Configuration).Path);
+                    Assert.Equal(string.Empty, configuration.Path);
+                }
+            });
         }
 
         [Fact]
@@ -300,25 +303,28 @@ namespace Backend.Tests
         [Fact]
         public void Cancel_in_the_test_dialog_cancels_the_running_test()
         {
-            bool started = false, cancelled = false;
-            var configuration = Configure(new ScriptedConfiguration
+            OnDialogThread(() =>
             {
-                Script = worker =>
+                bool started = false, cancelled = false;
+                var configuration = Configure(new ScriptedConfiguration
                 {
-                    started = true;
-                    cancelled = SpinWait.SpinUntil(() => worker.CancellationPending, 20000);
+                    Script = worker =>
+                    {
+                        started = true;
+                        cancelled = SpinWait.SpinUntil(() => worker.CancellationPending, 20000);
+                    }
+                }, _target);
+                using (var form = new TestProgressForm { Destination = configuration.CreateDestination() })
+                {
+                    form.Show();
+                    Until(() => started);
+
+                    ((Button)form.Controls.Find("cancelButton", true)[0]).PerformClick();
+
+                    Until(() => cancelled);
+                    Assert.Null(form.Result);
                 }
-            }, _target);
-            using (var form = new TestProgressForm { Destination = configuration.CreateDestination() })
-            {
-                form.Show();
-                Until(() => started);
-
-                ((Button)form.Controls.Find("cancelButton", true)[0]).PerformClick();
-
-                Until(() => cancelled);
-                Assert.Null(form.Result);
-            }
+            });
         }
 
         [Fact]

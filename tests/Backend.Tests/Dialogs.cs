@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using Net.Tortevik.Destination.Core;
@@ -14,6 +16,52 @@ namespace Backend.Tests
     /// </summary>
     internal static class Dialogs
     {
+        private static readonly BlockingCollection<Action> DialogSteps = StartDialogThread();
+
+        /// <summary>
+        /// The one thread that holds every test's forms. Mono posts each WinForms background completion to the
+        /// thread that made the first control, while xunit goes on with the next test on another thread once a
+        /// test's background operation outlives it.
+        /// </summary>
+        private static BlockingCollection<Action> StartDialogThread()
+        {
+            var steps = new BlockingCollection<Action>();
+            var thread = new Thread(() =>
+            {
+                foreach (var step in steps.GetConsumingEnumerable()) step();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return steps;
+        }
+
+        /// <summary>
+        /// Runs a test's steps with forms on the dialog thread, without the context an earlier test left there,
+        /// and rethrows their failure.
+        /// </summary>
+        internal static void OnDialogThread(Action test)
+        {
+            ExceptionDispatchInfo failure = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                DialogSteps.Add(() =>
+                {
+                    SynchronizationContext.SetSynchronizationContext(null);
+                    try
+                    {
+                        test();
+                    }
+                    catch (Exception e)
+                    {
+                        failure = ExceptionDispatchInfo.Capture(e);
+                    }
+                    done.Set();
+                });
+                done.Wait();
+            }
+            failure?.Throw();
+        }
+
         /// <summary>
         /// Every control of type T below parent, each parent before its children.
         /// </summary>

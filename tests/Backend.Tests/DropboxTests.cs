@@ -95,80 +95,86 @@ namespace Backend.Tests
         [Fact]
         public void Settings_dialog_signs_in_with_the_pasted_code_and_shows_the_profile()
         {
-            using (var form = new Form())
+            OnDialogThread(() =>
             {
-                var control = new ConfigurationControl { Dock = DockStyle.Fill };
-                form.Controls.Add(control);
-                control.Configuration = Configure(string.Empty);
-                form.Show();
-                var authorize = FindAll<AuthorizeControl>(control).Single();
-                Assert.Contains("Destinations Example", Find<TextBox>(authorize, "textBox1").Text);
-
-                // The prompt is answered while it is shown, as the user pastes the code from the page.
-                var timer = new Timer { Interval = 100 };
-                Control focused = null;
-                timer.Tick += (sender, e) =>
+                using (var form = new Form())
                 {
-                    var prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == LocalStrings.AuthorizationPromptTitle);
-                    if (prompt == null) return;
-                    timer.Stop();
-                    focused = prompt.ActiveControl;
-                    Find<TextBox>(prompt, "codeTextBox").Text = CodeOnPage(FindAll<LinkLabel>(prompt).Single().Text);
-                    prompt.AcceptButton.PerformClick();
-                };
-                timer.Start();
-                authorize.authorizeButton.PerformClick();
-                timer.Dispose();
-                // A code pasted at once goes into the code box.
-                Assert.Equal("codeTextBox", focused.Name);
+                    var control = new ConfigurationControl { Dock = DockStyle.Fill };
+                    form.Controls.Add(control);
+                    control.Configuration = Configure(string.Empty);
+                    form.Show();
+                    var authorize = FindAll<AuthorizeControl>(control).Single();
+                    Assert.Contains("Destinations Example", Find<TextBox>(authorize, "textBox1").Text);
 
-                var profile = FindAll<ProfileControl>(control).Single();
-                Until(() => Find<TextBox>(profile, "accountTextBox").Text == "Ann Example");
-                Assert.Equal("Ann Example", Find<TextBox>(profile, "accountTextBox").Text);
-                Assert.Equal("ann@example.org", Find<RichTextBox>(profile, "emailTextBox").Text);
-                Find<TextBox>(profile, "folderNameTextBox").Text = "Backups";
+                    // The prompt is answered while it is shown, as the user pastes the code from the page.
+                    var timer = new Timer { Interval = 100 };
+                    Control focused = null;
+                    timer.Tick += (sender, e) =>
+                    {
+                        var prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == LocalStrings.AuthorizationPromptTitle);
+                        if (prompt == null) return;
+                        timer.Stop();
+                        focused = prompt.ActiveControl;
+                        Find<TextBox>(prompt, "codeTextBox").Text = CodeOnPage(FindAll<LinkLabel>(prompt).Single().Text);
+                        prompt.AcceptButton.PerformClick();
+                    };
+                    timer.Start();
+                    authorize.authorizeButton.PerformClick();
+                    timer.Dispose();
+                    // A code pasted at once goes into the code box.
+                    Assert.Equal("codeTextBox", focused.Name);
 
-                control.okButton.PerformClick();
-                var saved = (DropboxDestinationConfiguration)control.Configuration;
-                Assert.Equal("Backups", saved.Path);
-                saved.CreateDestination().Test.Test();
-            }
+                    var profile = FindAll<ProfileControl>(control).Single();
+                    Until(() => Find<TextBox>(profile, "accountTextBox").Text == "Ann Example");
+                    Assert.Equal("Ann Example", Find<TextBox>(profile, "accountTextBox").Text);
+                    Assert.Equal("ann@example.org", Find<RichTextBox>(profile, "emailTextBox").Text);
+                    Find<TextBox>(profile, "folderNameTextBox").Text = "Backups";
+
+                    control.okButton.PerformClick();
+                    var saved = (DropboxDestinationConfiguration)control.Configuration;
+                    Assert.Equal("Backups", saved.Path);
+                    saved.CreateDestination().Test.Test();
+                }
+            });
         }
 
         [Fact]
         public void Profile_page_upgrades_an_OAuth1_token_and_a_refused_one_shows_the_error_until_the_next_success()
         {
-            var configuration = Configure(string.Empty);
-            configuration.AccessToken = "unknown";
-            configuration.AccessSecret = "secret";
-            var destination = (DropboxDestination)configuration.CreateDestination();
-            using (var form = new Form())
+            OnDialogThread(() =>
             {
-                var profile = new ProfileControl();
-                form.Controls.Add(profile);
-                form.Show();
-                profile.Destination = destination;
-                var account = Find<TextBox>(profile, "accountTextBox");
-                Until(() => account.Text == LocalStrings.ErrorHint);
+                var configuration = Configure(string.Empty);
+                configuration.AccessToken = "unknown";
+                configuration.AccessSecret = "secret";
+                var destination = (DropboxDestination)configuration.CreateDestination();
+                using (var form = new Form())
+                {
+                    var profile = new ProfileControl();
+                    form.Controls.Add(profile);
+                    form.Show();
+                    profile.Destination = destination;
+                    var account = Find<TextBox>(profile, "accountTextBox");
+                    Until(() => account.Text == LocalStrings.ErrorHint);
 
-                var errorIcon = FindAll<Net.Tortevik.Destination.CommonControls.Components.IconWithTooltip>(profile).Single();
-                Assert.Equal(LocalStrings.ErrorHint, account.Text);
-                Assert.True(errorIcon.Visible);
-                Assert.Equal(configuration.Name, errorIcon.TooltipTitle);
-                Assert.Contains("401", errorIcon.TooltipText);
-                Assert.Contains("401", destination.Consistency.SearchMessage("auth:error:local").Text);
-                Assert.Null(configuration.Auth2Token);
+                    var errorIcon = FindAll<Net.Tortevik.Destination.CommonControls.Components.IconWithTooltip>(profile).Single();
+                    Assert.Equal(LocalStrings.ErrorHint, account.Text);
+                    Assert.True(errorIcon.Visible);
+                    Assert.Equal(configuration.Name, errorIcon.TooltipTitle);
+                    Assert.Contains("401", errorIcon.TooltipText);
+                    Assert.Contains("401", destination.Consistency.SearchMessage("auth:error:local").Text);
+                    Assert.Null(configuration.Auth2Token);
 
-                configuration.AccessToken = OAuth1Token("secret");
-                profile.UpdateProfileAsync();
-                Until(() => account.Text == "Ann Example");
+                    configuration.AccessToken = OAuth1Token("secret");
+                    profile.UpdateProfileAsync();
+                    Until(() => account.Text == "Ann Example");
 
-                Assert.Equal("Ann Example", account.Text);
-                Assert.Equal("ann@example.org", Find<RichTextBox>(profile, "emailTextBox").Text);
-                Assert.False(errorIcon.Visible);
-                Assert.Null(destination.Consistency.SearchMessage("auth:error:local"));
-                Assert.NotEmpty(configuration.Auth2Token.AccessToken);
-            }
+                    Assert.Equal("Ann Example", account.Text);
+                    Assert.Equal("ann@example.org", Find<RichTextBox>(profile, "emailTextBox").Text);
+                    Assert.False(errorIcon.Visible);
+                    Assert.Null(destination.Consistency.SearchMessage("auth:error:local"));
+                    Assert.NotEmpty(configuration.Auth2Token.AccessToken);
+                }
+            });
         }
 
         [Fact]

@@ -329,28 +329,31 @@ namespace Backend.Tests
         [Fact]
         public void Dialog_shows_the_ftp_settings_and_saves_the_edited_server()
         {
-            var configuration = Configure();
-            var control = new ConfigurationControl { Dock = DockStyle.Fill };
-            using (var form = new Form())
+            OnDialogThread(() =>
             {
-                form.Controls.Add(control);
-                control.Configuration = configuration;
-                form.Show();
-                var ftpControl = FindAll<FtpConfigurationControl>(control).Single();
-                var uriBox = FindAll<TextBox>(ftpControl).Single(x => x.Text == configuration.Uri);
-                var saved = false;
-                control.ConfirmConfiguration += (sender, e) => saved = true;
-                var checkedOnce = false;
-                control.ConsistencyCheckComplete += (sender, e) => checkedOnce = true;
-                Until(() => checkedOnce);
+                var configuration = Configure();
+                var control = new ConfigurationControl { Dock = DockStyle.Fill };
+                using (var form = new Form())
+                {
+                    form.Controls.Add(control);
+                    control.Configuration = configuration;
+                    form.Show();
+                    var ftpControl = FindAll<FtpConfigurationControl>(control).Single();
+                    var uriBox = FindAll<TextBox>(ftpControl).Single(x => x.Text == configuration.Uri);
+                    var saved = false;
+                    control.ConfirmConfiguration += (sender, e) => saved = true;
+                    var checkedOnce = false;
+                    control.ConsistencyCheckComplete += (sender, e) => checkedOnce = true;
+                    Until(() => checkedOnce);
 
-                uriBox.Text = configuration.Uri + "/sub";
-                control.okButton.PerformClick();
+                    uriBox.Text = configuration.Uri + "/sub";
+                    control.okButton.PerformClick();
 
-                Assert.True(saved);
-                Assert.Equal(configuration.Uri + "/sub", ((FtpDestinationConfiguration)control.Configuration).Uri);
-                Assert.Equal(configuration.UserName, ((FtpDestinationConfiguration)control.Configuration).UserName);
-            }
+                    Assert.True(saved);
+                    Assert.Equal(configuration.Uri + "/sub", ((FtpDestinationConfiguration)control.Configuration).Uri);
+                    Assert.Equal(configuration.UserName, ((FtpDestinationConfiguration)control.Configuration).UserName);
+                }
+            });
         }
 
         [Theory]

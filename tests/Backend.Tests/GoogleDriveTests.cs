@@ -165,29 +165,32 @@ namespace Backend.Tests
         [Fact]
         public void Split_archives_setting_of_the_dialog_refuses_a_larger_file()
         {
-            var configuration = Configure("Backups");
-            SignIn(configuration);
-            IDestinationConfiguration edited;
-            // The form's synchronization context gets no messages once the form is closed: the
-            // test's own is put back, so the destination's background work can complete.
-            var context = SynchronizationContext.Current;
-            using (var form = new Form())
+            OnDialogThread(() =>
             {
-                var host = new ConfigurationControl { Dock = DockStyle.Fill, LicenseLevel = 0 };
-                form.Controls.Add(host);
-                host.Configuration = configuration;
-                form.Show();
-                var control = Find<GoogleDriveConfigurationControl>(host);
-                Find<Net.Tortevik.Destination.CommonControls.Components.SpecialNumericUpDown>(control).Value = 1;
-                control.UpdateConfiguration();
-                edited = control.Configuration;
-                form.Close();
-            }
-            SynchronizationContext.SetSynchronizationContext(context);
+                var configuration = Configure("Backups");
+                SignIn(configuration);
+                IDestinationConfiguration edited;
+                // The form's synchronization context gets no messages once the form is closed: the
+                // test's own is put back, so the destination's background work can complete.
+                var context = SynchronizationContext.Current;
+                using (var form = new Form())
+                {
+                    var host = new ConfigurationControl { Dock = DockStyle.Fill, LicenseLevel = 0 };
+                    form.Controls.Add(host);
+                    host.Configuration = configuration;
+                    form.Show();
+                    var control = Find<GoogleDriveConfigurationControl>(host);
+                    Find<Net.Tortevik.Destination.CommonControls.Components.SpecialNumericUpDown>(control).Value = 1;
+                    control.UpdateConfiguration();
+                    edited = control.Configuration;
+                    form.Close();
+                }
+                SynchronizationContext.SetSynchronizationContext(context);
 
-            var errors = Upload(edited.CreateDestination(), LocalFile("big.zip", 1100000));
-            Assert.Equal(1004, errors.Single().Code);
-            Assert.Empty(DriveTitles("big.zip"));
+                var errors = Upload(edited.CreateDestination(), LocalFile("big.zip", 1100000));
+                Assert.Equal(1004, errors.Single().Code);
+                Assert.Empty(DriveTitles("big.zip"));
+            });
         }
 
         [Fact]

@@ -122,50 +122,56 @@ namespace Backend.Tests
         [Fact]
         public void SignInFromTheSettingsViewSavesTheTokenAndShowsTheUser()
         {
-            var configuration = NewConfiguration("Backups");
-            using (var form = new Form())
+            OnDialogThread(() =>
             {
-                var control = new SkyDriveConfigurationControl { Configuration = configuration, Dock = DockStyle.Fill };
-                form.Controls.Add(control);
-                form.Show();
-                var code = _live.GetCode();
-                // The prompt is modal: a timer on this thread pastes the code into it and confirms.
-                var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (sender, e) =>
+                var configuration = NewConfiguration("Backups");
+                using (var form = new Form())
                 {
-                    var prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Name == "AuthorizationCodeForm");
-                    if (prompt == null) return;
-                    timer.Stop();
-                    prompt.Controls.Find("codeTextBox", true)[0].Text = code;
-                    ((Button)prompt.Controls.Find("okButton", true)[0]).PerformClick();
-                };
-                timer.Start();
-                ((Button)control.Controls.Find("authorizeButton", true)[0]).PerformClick();
+                    var control = new SkyDriveConfigurationControl { Configuration = configuration, Dock = DockStyle.Fill };
+                    form.Controls.Add(control);
+                    form.Show();
+                    var code = _live.GetCode();
+                    // The prompt is modal: a timer on this thread pastes the code into it and confirms.
+                    var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                    timer.Tick += (sender, e) =>
+                    {
+                        var prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Name == "AuthorizationCodeForm");
+                        if (prompt == null) return;
+                        timer.Stop();
+                        prompt.Controls.Find("codeTextBox", true)[0].Text = code;
+                        ((Button)prompt.Controls.Find("okButton", true)[0]).PerformClick();
+                    };
+                    timer.Start();
+                    ((Button)control.Controls.Find("authorizeButton", true)[0]).PerformClick();
 
-                Until(() => control.Controls.Find("userLabel", true).Any(x => x.Text == "Test User"));
-                Assert.Equal("Backups", control.Controls.Find("pathTextBox", true)[0].Text);
-                Assert.True(((SkyDriveConfigurationInfo)configuration.ConfigurationInfo).IsAuthorized());
-                Assert.NotNull(configuration.GetAuthInfo());
-            }
+                    Until(() => control.Controls.Find("userLabel", true).Any(x => x.Text == "Test User"));
+                    Assert.Equal("Backups", control.Controls.Find("pathTextBox", true)[0].Text);
+                    Assert.True(((SkyDriveConfigurationInfo)configuration.ConfigurationInfo).IsAuthorized());
+                    Assert.NotNull(configuration.GetAuthInfo());
+                }
+            });
         }
 
         [Fact]
         public void AReplacedConfigurationIsShownAndEditedInTheSettingsView()
         {
-            using (var form = new Form())
+            OnDialogThread(() =>
             {
-                var control = new SkyDriveConfigurationControl { Configuration = SignedIn("First"), Dock = DockStyle.Fill };
-                form.Controls.Add(control);
-                form.Show();
-                var second = SignedIn("Second");
+                using (var form = new Form())
+                {
+                    var control = new SkyDriveConfigurationControl { Configuration = SignedIn("First"), Dock = DockStyle.Fill };
+                    form.Controls.Add(control);
+                    form.Show();
+                    var second = SignedIn("Second");
 
-                control.Configuration = second;
+                    control.Configuration = second;
 
-                var pathBox = control.Controls.Find("pathTextBox", true)[0];
-                Until(() => pathBox.Text == "Second");
-                pathBox.Text = "Edited";
-                Assert.Equal("Edited", second.Path);
-            }
+                    var pathBox = control.Controls.Find("pathTextBox", true)[0];
+                    Until(() => pathBox.Text == "Second");
+                    pathBox.Text = "Edited";
+                    Assert.Equal("Edited", second.Path);
+                }
+            });
         }
 
         [Fact]
