@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Windows.Forms;
 using Com.Tortevik.Destination.GoogleDrive;
 using DestinationsExample;
@@ -165,14 +164,11 @@ namespace Backend.Tests
         [Fact]
         public void Split_archives_setting_of_the_dialog_refuses_a_larger_file()
         {
+            var configuration = Configure("Backups");
+            SignIn(configuration);
+            IDestinationConfiguration edited = null;
             OnDialogThread(() =>
             {
-                var configuration = Configure("Backups");
-                SignIn(configuration);
-                IDestinationConfiguration edited;
-                // The form's synchronization context gets no messages once the form is closed: the
-                // test's own is put back, so the destination's background work can complete.
-                var context = SynchronizationContext.Current;
                 using (var form = new Form())
                 {
                     var host = new ConfigurationControl { Dock = DockStyle.Fill, LicenseLevel = 0 };
@@ -185,12 +181,11 @@ namespace Backend.Tests
                     edited = control.Configuration;
                     form.Close();
                 }
-                SynchronizationContext.SetSynchronizationContext(context);
-
-                var errors = Upload(edited.CreateDestination(), LocalFile("big.zip", 1100000));
-                Assert.Equal(1004, errors.Single().Code);
-                Assert.Empty(DriveTitles("big.zip"));
             });
+
+            var errors = Upload(edited.CreateDestination(), LocalFile("big.zip", 1100000));
+            Assert.Equal(1004, errors.Single().Code);
+            Assert.Empty(DriveTitles("big.zip"));
         }
 
         [Fact]
